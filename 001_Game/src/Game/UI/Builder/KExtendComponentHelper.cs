@@ -1,0 +1,24 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Game.UI.Basic;
+
+namespace Game.UI.Builder
+{
+    public class KExtendComponentHelper : MonoBehaviour
+    {
+        public static Action<string, string, GameObject> awakeFunc = null;
+
+        public string type;
+
+        public string param;
+
+        public void Awake()
+        {
+            if (awakeFunc != null)
+            {
+                awakeFunc(type, param, gameObject);
+            }
+        }
+    }
+}

@@ -1,0 +1,673 @@
+using Default;
+using GameLoader;
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Init.Update
+{
+	internal class UpdateMgr
+	{
+		public static string GAME_CFG = string.Empty;
+
+		private int beginTime;
+
+		private Action callback;
+
+		private string cfgUrl;
+
+		private string commonUrl;
+
+		private string gameLoaderUrl;
+
+		private string gameLoaderMd5;
+
+		private bool isCheckGameLoadermd5;
+
+		private string serverGameLoaderVersion;
+
+		private string serverProgressBarBgVersion;
+
+		private string versionInfoOutputPath;
+
+		private DefaultConfirmBox confirmBox;
+
+		private DefaultProgressBar progressBar;
+
+		private XMLNode versionDoc;
+
+		private XMLNode localGameLoaderVersionNode;
+
+		private XMLNode copyNode;
+
+		public static bool IsUseLoadLocalSystemConfig = false;
+
+		private string pathPrefex = Application.persistentDataPath + "/RuntimeResource/Config/{0}";
+
+		private bool _hasSendCfgError = false;
+
+		private bool _loadCfgFailed = false;
+
+		private bool _loadPlatformCfgFailed;
+
+		private XMLNode _commonXmlDoc;
+
+		private bool _hasSendCommonError = false;
+
+		public string platformXml
+		{
+			get;
+			private set;
+		}
+
+		public string cfgXml
+		{
+			get;
+			private set;
+		}
+
+		public string commonXml
+		{
+			get;
+			private set;
+		}
+
+		public byte[] gameLoaderBytes
+		{
+			get;
+			private set;
+		}
+
+		public UpdateMgr(DefaultConfirmBox confirmBox, DefaultProgressBar progressBar)
+		{
+			this.confirmBox = confirmBox;
+			this.progressBar = progressBar;
+			versionInfoOutputPath = Application.persistentDataPath + "/RuntimeResource/Config/VersionInfo.xml";
+		}
+
+		public void Dispose()
+		{
+			cfgUrl = null;
+			commonUrl = null;
+			gameLoaderUrl = null;
+			gameLoaderMd5 = null;
+			serverGameLoaderVersion = null;
+			versionInfoOutputPath = null;
+			localGameLoaderVersionNode = null;
+			callback = null;
+			versionDoc = null;
+			confirmBox = null;
+			progressBar = null;
+		}
+
+		public System.Random CreateRandom()
+		{
+			long ticks = DateTime.Now.Ticks;
+			return new System.Random(unchecked((int)(ticks & 0xFFFFFFFFL)) | unchecked((int)(ticks >> 32)));
+		}
+
+		public string GetRandomUrl(string url)
+		{
+			System.Random random = CreateRandom();
+			string text = string.Format("{0}?type={1}&ver={2}&sign={3}", url.Trim(), random.Next(100), random.Next(100), System.Guid.NewGuid().ToString().Substring(0, 8));
+			return text;
+		}
+
+		public void Update(Action callback)
+		{
+			this.callback = callback;
+			progressBar.UpdateTip(Driver.langList[23]);
+			LoadSystemConfig();
+		}
+
+		private void LoadSystemConfig()
+		{
+			string text = string.Empty;
+			try
+			{
+				beginTime = Environment.TickCount;
+				text = "system_config";
+				if (Application.platform == RuntimePlatform.Android)
+				{
+					text = "system_config_android";
+				}
+				if (Application.platform == RuntimePlatform.IPhonePlayer)
+				{
+					text = "system_config_ios";
+				}
+				if (Application.platform == RuntimePlatform.WebGLPlayer)
+				{
+					text = "system_config_web";
+				}
+				DriverLogger.Info(string.Format("[UpdateMgr] 载入文件:{0} [Start]", text));
+				string xmlContent = null;
+				string text2 = Application.persistentDataPath + "/RuntimeResource/Config/" + text + ".xml";
+				if (File.Exists(text2))
+				{
+					IsUseLoadLocalSystemConfig = true;
+					xmlContent = File.ReadAllText(text2);
+					DriverLogger.Info("外部目录加载：" + text2);
+				}
+				else
+				{
+					IsUseLoadLocalSystemConfig = false;
+					UnityEngine.Object @object = Resources.Load(text);
+					xmlContent = @object.ToString();
+					Resources.UnloadAsset(@object);
+					DriverLogger.Info("SD卡目录加载" + text + ".xml");
+				}
+				XMLNode xMLNode = XMLLoader.Parse(xmlContent);
+				XMLNode node = xMLNode.GetNode("config>0>cfg>0");
+				string text3 = string.Empty;
+				copyNode = node;
+				XMLNode node2 = xMLNode.GetNode("config>0>useplatformflag>0");
+				text3 = node2.GetValue("@is_use_platform_url");
+				DriverLogger.Info("is_use_platform_url-----------" + text3);
+				if (text3 == "1" && !IsUseLoadLocalSystemConfig)
+				{
+					XMLNode node3 = xMLNode.GetNode("config>0>platformcfg>0");
+					GAME_CFG = node3.GetValue("@platform_url");
+					LoadPlatformCfg(GAME_CFG);
+					DriverLogger.Info("LoadPlatformCfg-----------" + GAME_CFG);
+				}
+				else
+				{
+					if (string.IsNullOrEmpty(cfgUrl))
+					{
+						cfgUrl = node.GetValue("@url");
+					}
+					DriverLogger.Info(string.Format("文件:{0}载入[OK],cost:{1}ms", text, Environment.TickCount - beginTime));
+					progressBar.UpdateProgress(0.02f);
+					LoadCfg(cfgUrl);
+				}
+				xMLNode = null;
+			}
+			catch (System.Exception ex)
+			{
+				SendLoadLocalFileError(text, ex.StackTrace);
+				DriverLogger.Error(string.Format("载入文件:{0} [Fail],reason:{1}", text, ex.StackTrace));
+				confirmBox.Show(Driver.langList[19] + "(E0002)", onExit, Driver.langList[7], null, false);
+			}
+		}
+
+		private void SendLoadLocalFileError(string fileName, string stack)
+		{
+			APMManager.code = 1001;
+			APMManager.code_msg = "载入文件:" + fileName + "失败，原因:" + stack;
+			APMManager.Inst.Run();
+		}
+
+		private void onExit(bool result)
+		{
+			Application.Quit();
+		}
+
+		public void LoadPlatformCfg(string url)
+		{
+			beginTime = Environment.TickCount;
+			url = GetRandomUrl(url);
+			DriverLogger.Info(string.Format("下载文件:{0} [Start]", url));
+			HttpWrappr.instance.LoadConfigContent(url, onPlatformCfgLoaded);
+		}
+
+		private void onPlatformCfgLoaded(string url, string content, string errorMsg)
+		{
+			DriverLogger.Info(string.Format("下载文件:{0}[OK],cost:{1}ms", url, Environment.TickCount - beginTime));
+			platformXml = content;
+			if (string.IsNullOrEmpty(platformXml))
+			{
+				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
+
+				_loadPlatformCfgFailed = true;
+
+				confirmBox.Show(Driver.langList[19] + "(E0003)", onPlatformCfgExit, Driver.langList[6], Driver.langList[7], true);
+			}
+			else
+			{
+				_loadPlatformCfgFailed = false;
+				LoadPlatformConfig();
+			}
+		}
+
+		private void LoadPlatformConfig()
+		{
+			AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.quavelix.utils.Config");
+			string p4a_name = androidJavaClass.GetStatic<string>("platformName");
+			DriverLogger.Info("获取平台名称:" + p4a_name);
+			if (!string.IsNullOrEmpty(platformXml))
+			{
+				XMLNode xMLNode = XMLLoader.Parse(platformXml);
+				XMLNode node = xMLNode.GetNode("root>0>game_" + p4a_name + ">0");
+				if (node != null)
+				{
+					cfgUrl = (node["_text"] as string);
+				}
+				DriverLogger.Info("动态获取平台环境:" + p4a_name + "-----------------" + cfgUrl);
+				xMLNode = null;
+			}
+			DriverLogger.Info("platformName:" + p4a_name + "-----------------" + cfgUrl);
+			if (string.IsNullOrEmpty(cfgUrl))
+			{
+				cfgUrl = copyNode.GetValue("@url");
+			}
+			LoadCfg(cfgUrl);
+			copyNode = null;
+		}
+
+		private void onPlatformCfgExit(bool result)
+		{
+			if (result)
+			{
+				LoadPlatformCfg(GAME_CFG);
+			}
+			else
+			{
+				onExit(result);
+			}
+		}
+
+		private void LoadCfg(string url)
+		{
+            string text = string.Format(this.pathPrefex, "cfg.xml");
+			if (File.Exists(text))
+			{
+				DriverLogger.Info(string.Format("本地载入文件:{0} [Start]", text));
+				string text2 = File.ReadAllText(text);
+				onCfgLoaded(text, text2, string.Empty);
+			}
+			else
+			{
+				beginTime = Environment.TickCount;
+				url = GetRandomUrl(url);
+				DriverLogger.Info(string.Format("下载文件:{0} [Start]", url));
+				HttpWrappr.instance.LoadConfigContent(url, onCfgLoaded);
+			}
+		}
+
+		private void onCfgLoaded(string url, string content, string errorMsg)
+		{
+			DriverLogger.Info(string.Format("下载文件:{0}[OK],cost:{1}ms", url, Environment.TickCount - beginTime));
+			cfgXml = content;
+			if (!string.IsNullOrEmpty(cfgXml))
+			{
+				_loadCfgFailed = false;
+
+				progressBar.UpdateProgress(0.04f);
+				XMLNode xmlDoc = XMLLoader.Parse(cfgXml);
+				XMLNode node = xmlDoc.GetNode("root>0>parent>0");
+				XMLNode node2 = xmlDoc.GetNode("root>0>floatNotice>0");
+				commonUrl = (node["_text"] as string);
+
+				LoadCommon(commonUrl);
+
+				xmlDoc = null;
+			}
+			else
+			{
+				SendLoadCfgError(url, errorMsg);
+				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
+                
+				_loadCfgFailed = true;
+
+				confirmBox.Show(Driver.langList[19] + "(E0003)", onCfgExit, Driver.langList[6], Driver.langList[7], true);
+			}
+		}
+
+		private void SendLoadCfgError(string url, string errorCode)
+		{
+			if (!_hasSendCfgError)
+			{
+				_hasSendCfgError = true;
+				APMManager.code = 1002;
+				APMManager.code_msg = "下载文件" + url + "报错，错误信息:" + errorCode;
+				APMManager.Inst.Run();
+			}
+		}
+
+		public void Step()
+		{
+			if (_loadCfgFailed && Application.internetReachability != NetworkReachability.NotReachable)
+			{
+				confirmBox.Close();
+				_loadCfgFailed = false;
+				onCfgExit(true);
+			}
+
+			if (_loadPlatformCfgFailed && Application.internetReachability != NetworkReachability.NotReachable)
+			{
+				confirmBox.Close();
+				_loadPlatformCfgFailed = false;
+				onPlatformCfgExit(true);
+			}
+		}
+
+		private void LoadLangUrl(string url)
+		{
+			beginTime = Environment.TickCount;
+			url = GetRandomUrl(url);
+			DriverLogger.Info(string.Format("下载文件:{0} [Start]", url));
+			HttpWrappr.instance.LoadConfigContent(url, OnLangUrlLoaded);
+		}
+
+		private void OnLangUrlLoaded(string url, string content, string errorMsg)
+		{
+			if (!string.IsNullOrEmpty(content))
+			{
+				string[] array = content.Split('\n');
+				Driver.langList = new string[array.Length];
+				for (int i = 0; i < array.Length; i++)
+				{
+					int num = array[i].IndexOf(":");
+					Driver.langList[i] = array[i].Substring(num + 1, array[i].Length - num - 1).Replace("\\n", "\n");
+				}
+			}
+			if (File.Exists(Driver.langUrl))
+			{
+				File.Delete(Driver.langUrl);
+			}
+			FileUtils.WriterFile(Driver.langUrl, content);
+			LoadProgram();
+		}
+
+		private void onCfgExit(bool result)
+		{
+			if (result)
+			{
+				LoadCfg(cfgUrl);
+			}
+			else
+			{
+				onExit(result);
+			}
+		}
+
+		private void LoadCommon(string url)
+		{
+			string xmlContent = null;
+            string text = string.Format(pathPrefex, "common.xml");
+			if (File.Exists(text))
+			{
+				DriverLogger.Info(string.Format("本地载入文件:{0}[Start]", text));
+				xmlContent = File.ReadAllText(text);
+				onCommonLoaded(text, xmlContent, string.Empty);
+			}
+			else
+			{
+				beginTime = Environment.TickCount;
+				string text2 = GetRandomUrl(url);
+				DriverLogger.Info(string.Format("下载文件:{0}[Start]", url));
+				HttpWrappr.instance.LoadConfigContent(text2, onCommonLoaded);
+			}
+		}
+
+		private void onCommonLoaded(string url, string content, string errorMsg)
+		{
+			DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
+			commonXml = content;
+			if (!string.IsNullOrEmpty(commonXml))
+			{
+				progressBar.UpdateProgress(0.06f);
+				_commonXmlDoc = XMLLoader.Parse(commonXml);
+
+				LoadLocalVersionInfo();
+				XMLNode node3 = _commonXmlDoc.GetNode("root>0>langMD5>0");
+				if (node3 != null && (node3["_text"] as string) != Driver.systemLanguageContentMD5)
+				{
+					DriverLogger.Info("本地多语言信息需要更新");
+					XMLNode node4 = _commonXmlDoc.GetNode("root>0>langUrl>0");
+					LoadLangUrl(node4["_text"] as string);
+				}
+				else
+				{
+					LoadProgram();
+				}
+			}
+			else
+			{
+				SendLoadCommonError(url, errorMsg);
+				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
+				confirmBox.Show(Driver.langList[19] + "(E0004)", onCommonExit, Driver.langList[6], Driver.langList[7], true);
+			}
+		}
+
+		private void SendLoadCommonError(string url, string errorCode)
+		{
+			if (!_hasSendCommonError)
+			{
+				_hasSendCommonError = true;
+				APMManager.code = 1003;
+				APMManager.code_msg = url + ",错误日志:" + errorCode;
+				APMManager.Inst.Run();
+			}
+		}
+
+		private void LoadProgram()
+		{
+			if (_commonXmlDoc == null)
+			{
+				return;
+			}
+			XMLNode node = versionDoc.GetNode("config>0>ProgramVersion>0");
+			XMLNode node2 = _commonXmlDoc.GetNode("root>0>V" + (node["_text"] as string) + ">0");
+			if (node2 != null && (node2["_text"] as string) != null && !string.IsNullOrEmpty(node2["_text"] as string))
+			{
+				DriverLogger.Info(string.Format("本地版本:V{0} 对应的commmon文件下载地址:{1}", node["_text"], node2["_text"]));
+				beginTime = Environment.TickCount;
+				commonUrl = (node2["_text"] as string);
+				HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onCommonLoaded1);
+				_commonXmlDoc = null;
+			}
+			else
+			{
+				DriverLogger.Info("没找到本地版本对应的common.xml下载地址");
+				parserCommonFile(_commonXmlDoc);
+				parseLocalVersionInfo();
+				_commonXmlDoc = null;
+			}
+		}
+
+		private void onCommonLoaded1(string url, string content, string errorMsg)
+		{
+			DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
+			commonXml = content;
+			if (!string.IsNullOrEmpty(commonXml))
+			{
+				progressBar.UpdateProgress(0.07f);
+				XMLNode commonDoc = XMLLoader.Parse(commonXml);
+				parserCommonFile(commonDoc);
+				parseLocalVersionInfo();
+			}
+			else
+			{
+				SendLoadCommonError(url, errorMsg);
+				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
+                confirmBox.Show(Driver.langList[19] + "(E00041)", onCommonExit1, Driver.langList[6], Driver.langList[7], true);
+			}
+		}
+
+		private void onCommonExit1(bool result)
+		{
+			if (result)
+			{
+				beginTime = Environment.TickCount;
+				HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onCommonLoaded1);
+			}
+			else
+			{
+				onExit(result);
+			}
+		}
+
+		private void parserCommonFile(XMLNode xmlDoc)
+		{
+			XMLNode node = xmlDoc.GetNode("root>0>ProgramVersion>0");
+			XMLNode node2 = xmlDoc.GetNode("root>0>ResourceVersion>0");
+			XMLNode node3 = xmlDoc.GetNode("root>0>GameLoaderVersion>0");
+			XMLNode node4 = xmlDoc.GetNode("root>0>ProgressBarBgVersion>0");
+			XMLNode node5 = xmlDoc.GetNode("root>0>GameLoaderUrl>0");
+			XMLNode node6 = xmlDoc.GetNode("root>0>GameLoaderMd5>0");
+			XMLNode node7 = xmlDoc.GetNode("root>0>IsCheckGameLoaderMd5>0");
+			XMLNode node8 = xmlDoc.GetNode("root>0>UploadLogUrl>0");
+			XMLNode node9 = xmlDoc.GetNode("root>0>NeedUploadLog>0");
+			gameLoaderUrl = (node5["_text"] as string);
+			gameLoaderMd5 = (node6["_text"] as string);
+			serverGameLoaderVersion = (node3["_text"] as string);
+			serverProgressBarBgVersion = (node4["_text"] as string);
+			isCheckGameLoadermd5 = (node7 != null && (node7["_text"] as string).Equals("1"));
+			if (node8 != null)
+			{
+				LogUploader.GetInstance().UploadLogUrl = (node8["_text"] as string);
+			}
+			LogUploader.GetInstance().NeedUploadLog = (node9 != null && (node9["_text"] as string).Equals("1"));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server ProgramVersion:{0}", node["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server ResourceVersion:{0}", node2["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server GameLoaderVersion:{0}", serverGameLoaderVersion));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server ProgressBarBgVersion:{0}", serverProgressBarBgVersion));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server isCheckGameLoadermd5:{0}", isCheckGameLoadermd5));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server gameLoaderUrl:{0}", gameLoaderUrl));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server gameLoaderMd5:{0}", gameLoaderMd5));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server uploadLogUrl:{0}", LogUploader.GetInstance().UploadLogUrl));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server needUploadLog:{0}", LogUploader.GetInstance().NeedUploadLog));
+		}
+
+		private void onCommonExit(bool result)
+		{
+			if (result)
+			{
+				LoadCommon(commonUrl);
+			}
+			else
+			{
+				onExit(result);
+			}
+		}
+
+		private void LoadLocalVersionInfo()
+		{
+			string xmlContent;
+			if (File.Exists(versionInfoOutputPath))
+			{
+				DriverLogger.Info(string.Format("外部目录载入:{0}", versionInfoOutputPath));
+				using (StreamReader streamReader = File.OpenText(versionInfoOutputPath))
+				{
+					xmlContent = streamReader.ReadToEnd();
+				}
+			}
+			else
+			{
+				DriverLogger.Info("SD卡载入:VersionInfo.xml");
+				UnityEngine.Object @object = Resources.Load("VersionInfo");
+				xmlContent = @object.ToString();
+				Resources.UnloadAsset(@object);
+			}
+			versionDoc = XMLLoader.Parse(xmlContent);
+		}
+
+		private void parseLocalVersionInfo()
+		{
+			XMLNode node = versionDoc.GetNode("config>0>ProgramVersion>0");
+			XMLNode node2 = versionDoc.GetNode("config>0>ResourceVersion>0");
+			localGameLoaderVersionNode = versionDoc.GetNode("config>0>GameLoaderVersion>0");
+			XMLNode node3 = versionDoc.GetNode("config>0>ProgressBarBgVersion>0");
+			string text = localGameLoaderVersionNode["_text"] as string;
+			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgramVersion:{0}", node["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Local ResourceVersion:{0}", node2["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Local GameLoaderVersion:{0}", text));
+			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgressBarBgVersion:{0}", node3["_text"]));
+			int num = int.Parse(serverGameLoaderVersion.Replace(".", string.Empty));
+			int num2 = int.Parse(text.Replace(".", string.Empty));
+			progressBar.UpdateProgress(0.07f);
+			if (num > num2)
+			{
+				DownloadGameLoader();
+			}
+			else
+			{
+				DriverLogger.Info("GameLoader没有可更新");
+				if (callback != null)
+				{
+					callback();
+				}
+				callback = null;
+			}
+		}
+
+		private void DownloadGameLoader()
+		{
+			beginTime = Environment.TickCount;
+			string url = GetRandomUrl(gameLoaderUrl);
+			DriverLogger.Info(string.Format("下载文件:{0}[Start]", url));
+			HttpWrappr.instance.LoadWwwData(url, onLoaded, false);
+		}
+
+		private void onLoaded(string url, byte[] data, byte[] srcData)
+		{
+			if (data != null && data.Length > 0)
+			{
+				if (isCheckGameLoadermd5)
+				{
+					string text = FileUtils.CreateMD5(srcData);
+					if (text != gameLoaderMd5)
+					{
+						DriverLogger.Error(string.Format("GameLoader md5 check fail srcmd5:{0},curmd5:{1}", gameLoaderMd5, text));
+						
+						confirmBox.Show(Driver.langList[22], onGameLoaderExit, Driver.langList[6], Driver.langList[7], true);
+
+						return;
+					}
+				}
+				string text2 = Application.persistentDataPath + "/RuntimeResource/Resources/" + "bytes/gameloader.bytes";
+				if (Application.platform == RuntimePlatform.WebGLPlayer || Application.platform == RuntimePlatform.WindowsPlayer)
+				{
+					text2 = Application.streamingAssetsPath + "/Resources/" + "bytes/gameloader.bytes";
+				}
+				DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
+				beginTime = Environment.TickCount;
+				if (File.Exists(text2))
+				{
+					File.Delete(text2);
+				}
+				FileUtils.WriterFile(text2, data);
+				DriverLogger.Info(string.Format("写入文件:{0}，总字节:{1}[OK],cost:{2}ms", text2, data.Length, Environment.TickCount - beginTime));
+				if (localGameLoaderVersionNode == null)
+				{
+					localGameLoaderVersionNode = new XMLNode();
+					localGameLoaderVersionNode["_name"] = "GameLoaderVersion";
+					XMLNodeList nodeList = versionDoc.GetNodeList("config");
+					nodeList.Push(localGameLoaderVersionNode);
+				}
+				localGameLoaderVersionNode["_text"] = serverGameLoaderVersion;
+				if (File.Exists(versionInfoOutputPath))
+				{
+					File.Delete(versionInfoOutputPath);
+				}
+				FileUtils.WriterFile(versionInfoOutputPath, versionDoc.GetXml());
+				DriverLogger.Info(string.Format("GameLoader 版本:{0}已写入本地文件:{1}", serverGameLoaderVersion, versionDoc.GetXml()));
+				progressBar.UpdateProgress(0.09f);
+				progressBar.UpdateTip("Download And Update GameLoader OK");
+				if (callback != null)
+				{
+					callback();
+				}
+				callback = null;
+			}
+			else
+			{
+				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
+				confirmBox.Show(Driver.langList[19] + "(E0005)", onGameLoaderExit, Driver.langList[6], Driver.langList[7], true);
+			}
+		}
+
+		private void onGameLoaderExit(bool result)
+		{
+			if (result)
+			{
+				DownloadGameLoader();
+			}
+			else
+			{
+				onExit(result);
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using ACTSystem;
+using UnityEngine;
+
+namespace ACTSystem
+{
+    public class ACTTagWeapon : MonoBehaviour 
+    {
+        public int WeaponID = 0;
+    }
+}
