@@ -497,6 +497,7 @@ namespace DevTools
 
 		private void SetResolution()
 		{
+			mCurArgs = mCurInput.Split(' ');
 			float factor = Convert.ToSingle(mCurArgs[1]);
 			var width = (int)(ScreenUtil.DefaultWidth * factor);
 			var height = (int)(ScreenUtil.DefaultHeight * factor);
@@ -659,8 +660,8 @@ namespace DevTools
 			AddGMItem("其它/分辨率/x",   SetResolution, "SetResolution 0.5");
 			AddGMItem("其它/分辨率/1.0", () => { mCurInput = "SetResolution 1.0"; SetResolution(); });
 			AddGMItem("其它/分辨率/0.9", () => { mCurInput = "SetResolution 0.9"; SetResolution(); });
-			AddGMItem("其它/分辨率/0.7", () => { mCurInput = "SetResolution 0.8"; SetResolution(); });
-			AddGMItem("其它/分辨率/0.8", () => { mCurInput = "SetResolution 0.7"; SetResolution(); });
+			AddGMItem("其它/分辨率/0.7", () => { mCurInput = "SetResolution 0.7"; SetResolution(); });
+			AddGMItem("其它/分辨率/0.8", () => { mCurInput = "SetResolution 0.8"; SetResolution(); });
 			AddGMItem("其它/分辨率/0.6", () => { mCurInput = "SetResolution 0.6"; SetResolution(); });
 			AddGMItem("其它/分辨率/0.5", () => { mCurInput = "SetResolution 0.5"; SetResolution(); });
 			AddGMItem("其它/分辨率/0.4", () => { mCurInput = "SetResolution 0.4"; SetResolution(); });
@@ -677,6 +678,7 @@ namespace DevTools
 
         private void SetTargetFrameRate()
         {
+            mCurArgs = mCurInput.Split(' ');
             if (mCurArgs.Length < 2)
             {
                 SetCurResult("指令错误，没找到 framerate 参数");

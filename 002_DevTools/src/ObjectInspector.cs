@@ -121,7 +121,7 @@ namespace DevTools
 		void InitArgs()
 		{
 			var paramInfos = mMethodInfo.GetParameters();
-			var targetType = mTarget.GetType();
+			var targetType = GetType();
 			for (int i = 0, count = paramInfos.Length; i < count; i++)
 			{
 				var argFieldName = GetArgFieldName(i);
@@ -131,7 +131,7 @@ namespace DevTools
 				var defaultVal = GetArgDefaultValue(paramInfos[i]);
 				
 				//设置这个字段值
-				fieldInfo.SetValue(mTarget, defaultVal);
+				fieldInfo.SetValue(this, defaultVal);
 			}
 		}
 

@@ -8,7 +8,7 @@ namespace DevTools
 	/// <summary>
 	/// Type:类型工具类
 	/// </summary>
-	public class TypeUtil
+	public static class TypeUtil
 	{
 		/// <summary>
 		/// 将字符串参数转为对应type的类型
@@ -33,7 +33,7 @@ namespace DevTools
 		/// </summary>
 		/// <returns><c>true</c>, if can convert from string was caned, <c>false</c> otherwise.</returns>
 		/// <param name="val">Value.</param>
-		public static bool CanConvertFromString(object val)
+		public static bool CanConvertFromString(this object val)
 		{
 			if (val == null)
 				return false;
@@ -45,7 +45,7 @@ namespace DevTools
 		/// </summary>
 		/// <returns><c>true</c>, if can convert from string was caned, <c>false</c> otherwise.</returns>
 		/// <param name="val">Value.</param>
-		public static bool CanConvertFromString(Type type)
+		public static bool CanConvertFromString(this Type type)
 		{
 			if (type.IsPrimitive ||
 				type == typeof(string) ||
@@ -136,7 +136,7 @@ namespace DevTools
 			}
 		}
 
-		public static string ToShortString<T>(T val)
+		public static string ToShortString<T>(this T val)
 		{
 			if (val == null)
 				return null;

@@ -296,6 +296,10 @@ namespace Init.Update
 				XMLNode xmlDoc = XMLLoader.Parse(cfgXml);
 				XMLNode node = xmlDoc.GetNode("root>0>parent>0");
 				XMLNode node2 = xmlDoc.GetNode("root>0>floatNotice>0");
+				if (node2 != null)
+				{
+					progressBar.UpdateFloatTip(System.Text.RegularExpressions.Regex.Split(node2["_text"] as string, @"\s*\n\s*"));
+				}
 				commonUrl = (node["_text"] as string);
 
 				LoadCommon(commonUrl);

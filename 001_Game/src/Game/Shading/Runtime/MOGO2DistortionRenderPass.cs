@@ -192,7 +192,7 @@ namespace Game.Shading.Runtime
             if (_RTOutput == null || _RTOutput.width != _rttRenderPass.RTOutput.width || _RTOutput.height != _rttRenderPass.RTOutput.height)
             {
                 if (_RTOutput != null)
-                    DestroyImmediate(_RTOutput);
+                    GameObject.DestroyImmediate(_RTOutput);
 
                 int _width = _rttRenderPass.RTOutput.width;
                 int _height = _rttRenderPass.RTOutput.height;
@@ -341,13 +341,13 @@ namespace Game.Shading.Runtime
                 _RTCamera.gameObject.SetActive(false);
 
             if (_distortGO != null)
-                DestroyImmediate(_distortGO);
+                GameObject.DestroyImmediate(_distortGO);
 
             // Clearing the reference makes Version0 allocate a fresh texture the next time it
             // runs.
             if (_RTOutput != null)
             {
-                DestroyImmediate(_RTOutput);
+                GameObject.DestroyImmediate(_RTOutput);
                 _RTOutput = null;
             }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using StateEvent = Game.UI.UIComponent.UIComponentStateEvent;
 using Type = System.Type;
 using KButton = Game.UI.UIComponent.KButton;
 

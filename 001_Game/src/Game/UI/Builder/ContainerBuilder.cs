@@ -1,5 +1,4 @@
 using UnityEngine;
-using StateEvent = Game.UI.UIComponent.UIComponentStateEvent;
 using Type = System.Type;
 
 namespace Game.UI.Builder

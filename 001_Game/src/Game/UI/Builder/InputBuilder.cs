@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using StateEvent = Game.UI.UIComponent.UIComponentStateEvent;
 using Type = System.Type;
 
 namespace Game.UI.Builder

@@ -1,0 +1,203 @@
+// Stand-in for Unity's Collider, MeshCollider, Physics and RaycastHit (UnityEngine.dll): rays and
+// swept spheres are tested against the world bounding boxes of the enabled colliders on the masked
+// layers of active GameObjects.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+
+        // The renderer's bounds when there is one, else the world box of the MeshFilter's mesh,
+        // else a unit box at the position.
+        internal Bounds bounds
+        {
+            get
+            {
+                Renderer renderer = GetComponent<Renderer>();
+                if (renderer != null)
+                {
+                    return renderer.bounds;
+                }
+                MeshFilter filter = GetComponent<MeshFilter>();
+                if (filter != null && filter.sharedMesh != null)
+                {
+                    return Renderer.WorldBounds(filter.sharedMesh.bounds, transform.localToWorldMatrix);
+                }
+                return new Bounds(transform.position, Vector3.one);
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+    }
+
+    public struct RaycastHit
+    {
+        internal Collider m_Collider;
+        internal Vector3 m_Point;
+        internal float m_Distance;
+
+        public Collider collider
+        {
+            get { return m_Collider; }
+        }
+
+        public Vector3 point
+        {
+            get { return m_Point; }
+        }
+
+        public float distance
+        {
+            get { return m_Distance; }
+        }
+
+        public Transform transform
+        {
+            get { return m_Collider != null ? m_Collider.transform : null; }
+        }
+    }
+
+    public static class Physics
+    {
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return Cast(origin, direction, 0f, maxDistance, layerMask).Count > 0;
+        }
+
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask)
+        {
+            return Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask).Count > 0;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+        {
+            return Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask).ToArray();
+        }
+
+        public static bool SphereCast(Ray ray, float radius, float maxDistance, int layerMask)
+        {
+            return Cast(ray.origin, ray.direction, radius, maxDistance, layerMask).Count > 0;
+        }
+
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance, int layerMask)
+        {
+            return Cast(ray.origin, ray.direction, radius, maxDistance, layerMask).ToArray();
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+        {
+            List<Collider> result = new List<Collider>();
+            foreach (Collider collider in Candidates(layerMask))
+            {
+                Bounds b = collider.bounds;
+                if (SqrDistanceToBox(position, b.center - b.extents, b.center + b.extents) <= radius * radius)
+                {
+                    result.Add(collider);
+                }
+            }
+            return result.ToArray();
+        }
+
+        private static IEnumerable<Collider> Candidates(int layerMask)
+        {
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            {
+                GameObject go = collider.gameObject;
+                if (collider.enabled && go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0)
+                {
+                    yield return collider;
+                }
+            }
+        }
+
+        // Sweeps a sphere of the radius (0: a ray) from origin along direction up to maxDistance. As in
+        // Unity, colliders that the start already touches (the ray's origin inside, or the sphere
+        // overlapping) are not hit.
+        private static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask)
+        {
+            List<RaycastHit> hits = new List<RaycastHit>();
+            if (direction.sqrMagnitude == 0f)
+            {
+                return hits;
+            }
+            Vector3 dir = direction.normalized;
+            foreach (Collider collider in Candidates(layerMask))
+            {
+                Bounds b = collider.bounds;
+                Vector3 min = b.center - b.extents;
+                Vector3 max = b.center + b.extents;
+                if (SqrDistanceToBox(origin, min, max) <= radius * radius)
+                {
+                    continue;
+                }
+                Vector3 grow = new Vector3(radius, radius, radius);
+                float distance;
+                if (!RayBox(origin, dir, min - grow, max + grow, maxDistance, out distance))
+                {
+                    continue;
+                }
+                Vector3 centre = origin + dir * distance;
+                hits.Add(new RaycastHit
+                {
+                    m_Collider = collider,
+                    m_Point = ClosestPointOnBox(centre, min, max),
+                    m_Distance = distance
+                });
+            }
+            return hits;
+        }
+
+        // Slab test: the distance along dir (unit length) at which the ray enters the box, within maxDistance.
+        private static bool RayBox(Vector3 origin, Vector3 dir, Vector3 min, Vector3 max, float maxDistance, out float distance)
+        {
+            float[] o = { origin.x, origin.y, origin.z };
+            float[] d = { dir.x, dir.y, dir.z };
+            float[] lo = { min.x, min.y, min.z };
+            float[] hi = { max.x, max.y, max.z };
+            float tMin = 0f;
+            float tMax = maxDistance;
+            distance = 0f;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                if (d[axis] == 0f)
+                {
+                    if (o[axis] < lo[axis] || o[axis] > hi[axis])
+                    {
+                        return false;
+                    }
+                    continue;
+                }
+                float t1 = (lo[axis] - o[axis]) / d[axis];
+                float t2 = (hi[axis] - o[axis]) / d[axis];
+                if (t1 > t2)
+                {
+                    float swap = t1;
+                    t1 = t2;
+                    t2 = swap;
+                }
+                tMin = Mathf.Max(tMin, t1);
+                tMax = Mathf.Min(tMax, t2);
+                if (tMin > tMax)
+                {
+                    return false;
+                }
+            }
+            distance = tMin;
+            return true;
+        }
+
+        private static Vector3 ClosestPointOnBox(Vector3 p, Vector3 min, Vector3 max)
+        {
+            return new Vector3(Mathf.Clamp(p.x, min.x, max.x), Mathf.Clamp(p.y, min.y, max.y), Mathf.Clamp(p.z, min.z, max.z));
+        }
+
+        private static float SqrDistanceToBox(Vector3 p, Vector3 min, Vector3 max)
+        {
+            return (p - ClosestPointOnBox(p, min, max)).sqrMagnitude;
+        }
+    }
+}
