@@ -82,7 +82,7 @@ namespace DevTools
         {
             get
             {
-                return !enabled || mShrink;
+                return !gameObject.activeSelf || mShrink;
             }
         }
 
@@ -178,6 +178,7 @@ namespace DevTools
                     mMenuStack.RemoveAt(last);
                 }
                 mCurInput = "";
+                mCurItemIndex = -1;
             }
             GUILayout.EndHorizontal();
 
@@ -220,6 +221,7 @@ namespace DevTools
 					{
 						mMenuStack.Add(mCurMenu);
 						mCurMenu = childMenus[i];
+						mCurItemIndex = -1;
 					}
 				}
 

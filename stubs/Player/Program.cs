@@ -14,7 +14,7 @@ static class Program
 {
     static int Main(string[] args)
     {
-        Console.OutputEncoding = System.Text.Encoding.UTF8;
+        Console.OutputEncoding = new System.Text.UTF8Encoding(false);
         List<string> options = new List<string>(args);
         int persistent = options.IndexOf("--persistent");
         if (persistent >= 0 && persistent + 1 < options.Count)
@@ -35,16 +35,31 @@ static class Program
         return 2;
     }
 
+    // Standard input, read on its own thread so that frames go on while the user types: lines wait
+    // in s_Input until they can be used; s_InputEnded once input has ended.
+    static readonly Queue<string> s_Input = new Queue<string>();
+    static volatile bool s_InputEnded;
+
     static int RunDriver(bool sdkFails)
     {
+        new Thread(ReadInput) { IsBackground = true }.Start();
+        DriverLog log = new DriverLog();
+        Dictionary<string, string> shown = new Dictionary<string, string>();
         GameObject go = new GameObject("Driver");
         Driver driver = go.AddComponent<Driver>();
+        log.Echo();
+        PrintChangedTexts(shown);
         // The platform SDK (a sign-in service) reports its init from its native side: played here.
         if (sdkFails) driver.FnSdkInitFailed("init failed"); else driver.FnSdkInitSuccess("init ok");
-        Dictionary<string, string> shown = new Dictionary<string, string>();
+        log.Echo();
+        if (sdkFails)
+        {
+            Console.WriteLine("[Player] the SDK reported failure, so nothing starts the update: type quit (or end input) to quit");
+        }
+        bool boxShown = false;
         while (!EngineHost.QuitRequested)
         {
-            EngineHost.Frame();
+            log.Echo();
             PrintChangedTexts(shown);
             if (HasLoaderDriver(go))
             {
@@ -52,25 +67,133 @@ static class Program
                 break;
             }
             Button confirm = FindActiveButton("ConfirmBox(Clone)/Canvas/btnConfirm");
-            if (confirm != null)
+            if (confirm != null && !boxShown)
             {
                 Console.WriteLine("[Player] confirm box: type ok or cancel");
-                string line = Console.ReadLine();
-                if (line == null)
+            }
+            boxShown = confirm != null;
+            // A line is used when it can act: quit at any time, ok/cancel once a confirm box waits.
+            string line = null;
+            bool waiting = boxShown || sdkFails;
+            lock (s_Input)
+            {
+                if (s_Input.Count > 0 && (waiting || s_Input.Peek() == "quit"))
                 {
-                    EngineHost.Quit();
-                    break;
+                    line = s_Input.Dequeue();
                 }
-                Button cancel = FindActiveButton("ConfirmBox(Clone)/Canvas/btnCancel");
-                Button pressed = line.Trim() == "cancel" && cancel != null ? cancel : line.Trim() == "ok" ? confirm : null;
+                else if (s_Input.Count == 0 && s_InputEnded && waiting)
+                {
+                    line = "quit";
+                }
+            }
+            if (line == "quit")
+            {
+                EngineHost.Quit();
+                break;
+            }
+            if (line != null)
+            {
+                Button pressed = line == "ok" ? confirm : line == "cancel" ? FindActiveButton("ConfirmBox(Clone)/Canvas/btnCancel") : null;
                 if (pressed != null)
                 {
                     pressed.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                    // A box that the press showed again (a retry that failed again) is printed again.
+                    foreach (string path in new List<string>(shown.Keys))
+                    {
+                        if (path.StartsWith("ConfirmBox(Clone)/"))
+                        {
+                            shown.Remove(path);
+                        }
+                    }
+                    boxShown = false;
+                }
+                else
+                {
+                    Console.WriteLine(boxShown ? "[Player] type ok or cancel" : "[Player] type quit");
                 }
             }
             Thread.Sleep(33);
+            EngineHost.Frame();
         }
+        // The log's last lines are written on the thread pool: a moment for them.
+        Thread.Sleep(200);
+        log.Echo();
         return 0;
+    }
+
+    // What the game logs through DriverLogger goes to its driver log (<persistent>/RuntimeResource/
+    // log/driver_<yyyyMMdd>.txt), and to the console only when the line asks for it: this echoes
+    // the log's new lines that did not reach the console already (those are in EngineHost.Logs).
+    class DriverLog
+    {
+        readonly string m_Path = Application.persistentDataPath + "/RuntimeResource/log/driver_" + DateTime.Today.ToString("yyyyMMdd") + ".txt";
+        readonly Dictionary<string, int> m_Echoed = new Dictionary<string, int>();
+        long m_Offset;
+        int m_SeenLogs;
+
+        public DriverLog()
+        {
+            m_Offset = File.Exists(m_Path) ? new FileInfo(m_Path).Length : 0;
+        }
+
+        public void Echo()
+        {
+            // Lines the console has shown (Debug.Log* adds them from any thread: read by index).
+            for (int count = EngineHost.Logs.Count; m_SeenLogs < count; m_SeenLogs++)
+            {
+                string entry = EngineHost.Logs[m_SeenLogs];
+                foreach (string line in entry.Substring(entry.IndexOf("] ") + 2).Split('\n'))
+                {
+                    int times;
+                    m_Echoed.TryGetValue(line, out times);
+                    m_Echoed[line] = times + 1;
+                }
+            }
+            if (!File.Exists(m_Path))
+            {
+                return;
+            }
+            string text;
+            using (FileStream stream = new FileStream(m_Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(m_Offset, SeekOrigin.Begin);
+                byte[] bytes = new byte[stream.Length - m_Offset];
+                int read = stream.Read(bytes, 0, bytes.Length);
+                if (read == 0)
+                {
+                    return;
+                }
+                // Only whole lines (a UTF-8 character never holds a newline byte).
+                int end = Array.LastIndexOf(bytes, (byte)'\n', read - 1) + 1;
+                m_Offset += end;
+                text = System.Text.Encoding.UTF8.GetString(bytes, 0, end);
+            }
+            foreach (string line in text.Split('\n'))
+            {
+                int times;
+                if (m_Echoed.TryGetValue(line, out times) && times > 0)
+                {
+                    m_Echoed[line] = times - 1;
+                }
+                else if (line.Length > 0)
+                {
+                    Console.WriteLine(line);
+                }
+            }
+        }
+    }
+
+    static void ReadInput()
+    {
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            lock (s_Input)
+            {
+                s_Input.Enqueue(line.Trim());
+            }
+        }
+        s_InputEnded = true;
     }
 
     static bool HasLoaderDriver(GameObject go)
@@ -96,23 +219,34 @@ static class Program
         return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
     }
 
-    // Prints each on-screen text (progress bar, confirm box) when it changes.
+    // Prints each on-screen text (progress bar, confirm box) when it changes or shows again.
     static void PrintChangedTexts(Dictionary<string, string> shown)
     {
+        Dictionary<string, string> now = new Dictionary<string, string>();
         foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
         {
             string path = PathOf(text.transform);
             string previous;
+            now[path] = text.text;
             if (!shown.TryGetValue(path, out previous) || previous != text.text)
             {
-                shown[path] = text.text;
                 Console.WriteLine("[Player] " + path + ": " + text.text);
             }
+        }
+        shown.Clear();
+        foreach (KeyValuePair<string, string> pair in now)
+        {
+            shown.Add(pair.Key, pair.Value);
         }
     }
 
     static int RunDevTools()
     {
+        // The start scene: a main camera and an event system beside the DevTools the game creates.
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        new GameObject("EventSystem").AddComponent<EventSystem>();
         DevTools.DevTools.Create();
         EngineHost.Frame();
         PrintGui();
@@ -172,12 +306,30 @@ static class Program
         }
     }
 
+    static string s_SceneState;
+
     static void PrintGui()
     {
         Console.WriteLine("---");
         foreach (string line in EngineHost.Gui)
         {
             Console.WriteLine(line);
+        }
+        // What the panels change and OnGUI does not draw, printed when it changes.
+        EventSystem eventSystem = UnityEngine.Object.FindObjectOfType<EventSystem>();
+        GameObject mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
+        Camera cam = mainCamera != null ? mainCamera.GetComponent<Camera>() : null;
+        string state = "[Player] EventSystem: " + (eventSystem == null ? "none" : eventSystem.enabled ? "on" : "off")
+            + ", MainCamera: " + (cam == null ? "none" : cam.enabled ? "on" : "off")
+            + ", screen: " + Screen.width + "x" + Screen.height
+            + ", targetFrameRate: " + Application.targetFrameRate
+            + ", fog: " + (RenderSettings.fog ? RenderSettings.fogMode + " " + RenderSettings.fogStartDistance + ".." + RenderSettings.fogEndDistance : "off")
+            + ", GameObjects: " + UnityEngine.Object.FindObjectsOfType<GameObject>().Length
+            + ", Components: " + UnityEngine.Object.FindObjectsOfType<Component>().Length;
+        if (state != s_SceneState)
+        {
+            s_SceneState = state;
+            Console.WriteLine(state);
         }
     }
 }

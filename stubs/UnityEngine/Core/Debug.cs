@@ -33,8 +33,12 @@ namespace UnityEngine
         static void Write(string kind, object message)
         {
             string text = message == null ? "Null" : message.ToString();
-            EngineHost.Logs.Add("[" + kind + "] " + text);
-            Console.WriteLine(kind == "Log" ? text : kind + ": " + text);
+            // Scripts log from other threads too (LogWriter writes on the thread pool).
+            lock (EngineHost.Logs)
+            {
+                EngineHost.Logs.Add("[" + kind + "] " + text);
+                Console.WriteLine(kind == "Log" ? text : kind + ": " + text);
+            }
         }
     }
 }

@@ -90,6 +90,19 @@ namespace UnityEngine
             QuitRequested = true;
         }
 
+        // An animation event, as Unity's Animation or Animator fires it: the named function, with the
+        // event's parameter, on every script of the animated object.
+        public static void FireAnimationEvent(GameObject go, string function, object parameter)
+        {
+            foreach (Component component in go.m_Components.ToArray())
+            {
+                if (component is MonoBehaviour && !component.m_Destroyed)
+                {
+                    Messages.Send(component, function, parameter);
+                }
+            }
+        }
+
         public static void SetLightProbes(Vector3[] positions)
         {
             LightmapSettings.lightProbes = new LightProbes(positions);

@@ -46,6 +46,14 @@ namespace UnityEngine
                     }
                 }
             }
+            if (GuiHost.HasQueuedInput)
+            {
+                // As in Unity, a click or typed text is its own OnGUI event, before the repaint
+                // that draws its result.
+                GuiHost.BeginPass();
+                SendToEnabled("OnGUI");
+                GuiHost.EndPass();
+            }
             GuiHost.BeginPass();
             SendToEnabled("OnGUI");
             GuiHost.EndPass();

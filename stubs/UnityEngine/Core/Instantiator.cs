@@ -151,10 +151,18 @@ namespace UnityEngine
             return type.IsValueType ? type.Namespace == "UnityEngine" || type.IsSerializable : type.IsSerializable;
         }
 
+        // The game's own serializable structs are copied field by field, so that the references they
+        // hold point into the copy too, as Unity serializes them.
+        static bool IsGameStruct(Type type)
+        {
+            return !type.IsPrimitive && !type.IsEnum && !type.IsGenericType && type.IsSerializable
+                && type.Assembly != typeof(Object).Assembly && type.Assembly != typeof(object).Assembly;
+        }
+
         static bool TryCopy(object value, bool engine, Dictionary<object, object> map, int depth, out object copy)
         {
             copy = value;
-            if (value == null || value is string || value.GetType().IsValueType)
+            if (value == null || value is string || (value.GetType().IsValueType && !IsGameStruct(value.GetType())))
             {
                 return true;
             }

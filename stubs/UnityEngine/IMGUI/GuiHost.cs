@@ -36,6 +36,11 @@ namespace UnityEngine
             s_Texts.Clear();
         }
 
+        internal static bool HasQueuedInput
+        {
+            get { return s_Clicks.Count > 0 || s_Texts.Count > 0; }
+        }
+
         // In the next pass the occurrence-th Button or Toggle drawn with this text is clicked.
         internal static void QueueClick(string text, int occurrence)
         {

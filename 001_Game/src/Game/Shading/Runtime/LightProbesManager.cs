@@ -140,7 +140,7 @@ namespace Game.Shading.Runtime
             {
                 if (coefficientsOrg != null)
                 {
-                    Array.Copy(coefficientsOrg, LightmapSettings.lightProbes.bakedProbes, coefficientsOrg.Length);
+                    LightmapSettings.lightProbes.bakedProbes = coefficientsOrg;
                 }
             }
         }

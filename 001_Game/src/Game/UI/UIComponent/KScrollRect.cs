@@ -168,11 +168,11 @@ namespace Game.UI.UIComponent
                 if (_selectedItem.DeleteBtnRect.localPosition.x < _selectedItem.OriginalDelBtnPosX) {
                     if (Mathf.Abs(_selectedItem.DeleteBtnRect.localPosition.x - _selectedItem.OriginalDelBtnPosX) > _selectedItem.Gap / 2) {
                         if (_selectedItem.DeleteBtnRect.localPosition.x + _selectedItem.Gap - _selectedItem.OriginalDelBtnPosX > 0.01f) {
-                            _selectedItem.ContentRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.OriginalContentPosX - _selectedItem.Gap - _selectedItem.ContentRect.localPosition.x), 0, 0);
-                            _selectedItem.DeleteBtnRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.OriginalDelBtnPosX - _selectedItem.Gap - _selectedItem.DeleteBtnRect.localPosition.x), 0, 0);
-                            _selectedItem.BgRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.OriginalBgPosX - _selectedItem.Gap - _selectedItem.BgRect.localPosition.x), 0, 0);
+                            _selectedItem.ContentRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.ContentRect.localPosition.x + _selectedItem.Gap - _selectedItem.OriginalContentPosX), 0, 0);
+                            _selectedItem.DeleteBtnRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.DeleteBtnRect.localPosition.x + _selectedItem.Gap - _selectedItem.OriginalDelBtnPosX), 0, 0);
+                            _selectedItem.BgRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.BgRect.localPosition.x + _selectedItem.Gap - _selectedItem.OriginalBgPosX), 0, 0);
                         } else if (_selectedItem.ContentRect.localPosition.x + _selectedItem.Gap - _selectedItem.OriginalContentPosX > 0.01f) {
-                            _selectedItem.ContentRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.OriginalContentPosX - _selectedItem.Gap - _selectedItem.ContentRect.localPosition.x), 0, 0);
+                            _selectedItem.ContentRect.localPosition -= new Vector3(Mathf.Min(deltaX, _selectedItem.ContentRect.localPosition.x + _selectedItem.Gap - _selectedItem.OriginalContentPosX), 0, 0);
                         } else {
                             _selectedItem.ContentRect.localPosition = new Vector3(_selectedItem.OriginalContentPosX - _selectedItem.Gap, _selectedItem.ContentRect.localPosition.y, _selectedItem.ContentRect.localPosition.z);
                             _selectedItem.DeleteBtnRect.localPosition = new Vector3(_selectedItem.OriginalDelBtnPosX - _selectedItem.Gap, _selectedItem.DeleteBtnRect.localPosition.y, _selectedItem.DeleteBtnRect.localPosition.z);
