@@ -32,9 +32,10 @@ namespace Tests
             public const int Max = 9;
             public readonly int fixedOne = 1;
             [ExcludeFromObjectInspector] public int hidden;
-            public int Level { get; set; } = 2;
+            public int Level { get { return count; } set { count = value; } }
             public string Hello() { return "hello " + label; }
             public int Add(int a, int b = 5) { return a + b + count; }
+            public void Grow() { count++; }
         }
 
         public InspectorTests()
@@ -115,6 +116,15 @@ namespace Tests
             Type(0, "me e");
             Assert.Equal(new[] { "send me", "recv me" }, Groups());
             Assert.Equal("me e", PlayerPrefs.GetString("MsgPanel_LastSearchInput", ""));
+            // a new start filters by the saved words at once
+            UnityEngine.Object.Destroy(panel.gameObject);
+            EngineHost.Frame();
+            MsgPanel.Toggle();
+            panel = MsgPanel.instance;
+            panel.AppendMsg(1, "send me", MsgPanel.MsgType.Send);
+            panel.AppendMsg("other");
+            EngineHost.Frame();
+            Assert.Equal(new[] { "send me" }, Groups());
             Type(0, "");
 
             Click("暂停");
@@ -214,20 +224,26 @@ namespace Tests
             ObjectConsole.CreateObjectConsole(sample);
             EngineHost.Frame();
             Click("Field", "Prop");
-            Assert.Equal(new[] { "Label: Int32 Level", "Label: : 2", "Button: Set" }, EngineHost.Gui.Skip(9).Take(3));
+            Assert.Equal(new[] { "Label: Int32 Level", "Label: : 3", "Button: Set" }, EngineHost.Gui.Skip(9).Take(3));
             // A PropertySetterData: its Set applies its value (the type's default).
             Click("Set", "Method", "Invoke");
             Assert.Equal(0, sample.Level);
 
+            // Return and a parameterless Invoke refresh the object's field texts, so a toggle's change keeps the new values.
             Click("Return", "Field", "Prop", "Invoke");
             Assert.Contains("Label: hello hi", EngineHost.Gui);
+            Assert.Equal(0, sample.count);
+            EngineHost.Click("Invoke", 2);
+            EngineHost.Frame();
+            Click("Prop", "Prop");
+            Assert.Equal(1, sample.count);
             EngineHost.Click("Invoke", 1);
             EngineHost.Frame();
             // A MethodInvokerData with the parameters' defaults, invoked with the edited ones.
             Assert.Equal(new[] { "TextArea: 0", "TextArea: 5" }, EngineHost.Gui.Where(l => l.StartsWith("TextArea")));
             Type(0, "10");
             Click("Invoke");
-            Assert.Contains("Label: Return: 18", EngineHost.Gui);
+            Assert.Contains("Label: Return: 16", EngineHost.Gui);
 
             EngineHost.Reset();
             ObjectConsole.CreateObjectConsole(new List<Pet> { new Pet(), new Pet { name = "tom" } });

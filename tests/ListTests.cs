@@ -227,7 +227,7 @@ namespace Tests
             Assert.Equal(new Vector2(100, -50), Pos(list, 4));
         }
 
-        // "mask" 300 wide with "mask/content", arrows, and a pager whose marker template has a
+        // "mask" 300 wide with "mask/content", arrows, and a pager 80 below whose marker template has a
         // child "current".
         static KScrollPage MakeScrollPage()
         {
@@ -238,6 +238,7 @@ namespace Tests
             UI("right", arrow, 10, 10);
             arrow.AddComponent<ScrollPageArrow>();
             GameObject pager = UI("pager", go, 300, 20);
+            RT(pager).anchoredPosition = new Vector2(0, -80);
             UI("current", UI("marker", pager, 10, 10), 10, 10);
             pager.AddComponent<ScrollPageDisplay>();
             return go.AddComponent<KScrollPage>();
@@ -285,8 +286,8 @@ namespace Tests
 
             page.TotalPage = 4;
             Assert.Equal(" *--->", State(page));
-            // Four 10 wide markers 20 apart, centred on the view.
-            Assert.Equal(-30f, page.GetChild("pager").transform.GetChild(1).position.x);
+            // Four 10 wide markers 20 apart, centred on the view, on the template's row.
+            Assert.Equal(new Vector3(-30f, -80f, 0f), page.GetChild("pager").transform.GetChild(1).position);
             Assert.Equal(30f, page.GetChild("pager").transform.GetChild(4).position.x);
 
             Drag(page, 200, 100);

@@ -151,14 +151,14 @@ namespace Tests
             Assert.Equal(new Vector4(1f / 1280f, 1f / 720f, 0f, 0f), material.GetVector("_screenParam"));
 
             // Version 0: the helper draws the distortion layer into its own texture, the scene is published
-            // and, with no post-process pass, copied to the screen
+            // and, with no post-process pass, the helper's texture is copied to the screen
             var helper = CameraDraw("DistortCamera");
             Assert.Equal(new object[] { pass.RTOutput, DistortionLayer }, new object[] { helper.Target, helper.CullingMask });
             Assert.Same(rtt.RTOutput, Shader.GetGlobalTexture("_DistortionTexture"));
             var main = CameraDraw("Main Camera");
             Assert.Equal(new object[] { rtt.RTOutput, ~DistortionLayer }, new object[] { main.Target, main.CullingMask });
             var last = EngineHost.Draws.Last();
-            Assert.Equal(new object[] { "Blit", rtt.RTOutput, null }, new object[] { last.Kind, last.Source, last.Target });
+            Assert.Equal(new object[] { "Blit", pass.RTOutput, null }, new object[] { last.Kind, last.Source, last.Target });
 
             first.enabled = false;
             Assert.Equal(1, pass._DistortionTotalCount);

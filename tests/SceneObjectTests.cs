@@ -84,9 +84,11 @@ namespace Tests
             EngineHost.Frame();
             Assert.Equal(3, EngineHost.PluginEvents.Count);
 
+            // destroyed before rendering: no event at that frame's end
             Object.Destroy(manager.gameObject);
             EngineHost.Frame();
             Assert.Null(MobileMovieManager.Instance);
+            Assert.Equal(3, EngineHost.PluginEvents.Count);
         }
 
         [Fact]

@@ -147,6 +147,11 @@ namespace DevTools
         void Start()
         {
             mSearchInput = PlayerPrefs.GetString(PrefKey_LastSearchInput, "");
+            foreach (var str in mSearchInput.Split(new char[]{ ' ' }))
+            {
+                if (!string.IsNullOrEmpty(str))
+                    mSearchTokens.Add(str);
+            }
         }
 
         void OnGUI()

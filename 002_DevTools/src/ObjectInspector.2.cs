@@ -91,6 +91,7 @@ namespace DevTools {
         void PopTarget() {
             mTargetDataStack.Remove(mTargetData);
             SetTargetData(mTargetDataStack[mTargetDataStack.Count - 1]);
+            RefreshTargetData();
         }
 
         void SetTargetData(TargetData data) {
@@ -386,6 +387,7 @@ namespace DevTools {
                             mi.Invoke(mTargetData.target, null);
                         else
                             mTargetData.methodReturns[i] = mi.Invoke(mTargetData.target, null);
+                        RefreshTargetData();
                     } else {
                         SwitchToMethodInvoker(mTargetData.target, mi);
                     }

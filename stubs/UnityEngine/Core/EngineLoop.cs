@@ -1,5 +1,6 @@
 // Stand-in for the Unity player's frame loop (UnityEngine.dll): Start, Update, coroutines,
-// LateUpdate, each camera's render messages and image effects, OnGUI, then destroys.
+// LateUpdate, destroys, each camera's render messages and image effects, OnGUI, end-of-frame
+// coroutines, then destroys again.
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +21,7 @@ namespace UnityEngine
             SendToEnabled("Update");
             Coroutines.Tick(false);
             SendToEnabled("LateUpdate");
+            SceneRegistry.ProcessPendingDestroys();
             if (willRenderCanvases != null)
             {
                 willRenderCanvases();

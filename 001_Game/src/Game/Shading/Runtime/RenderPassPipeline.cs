@@ -9,6 +9,7 @@ namespace Game.Shading.Runtime
         private SortedDictionary<RenderPassID, RenderPass> _renderPasses = new SortedDictionary<RenderPassID, RenderPass>();
         private uint _frameID;
         private bool _hasPostProcess;
+        private RenderTexture _result;
 
         public bool HasPostProcess
         {
@@ -43,7 +44,7 @@ namespace Game.Shading.Runtime
             _renderPasses.Remove(id);
         }
 
-        //before the camera renders: every pass in id order
+        //before the camera renders: every pass in id order, each handing its result on to the next
         private void OnPreCull()
         {
             _frameID++;
@@ -53,15 +54,19 @@ namespace Game.Shading.Runtime
             {
                 renderPass.Value.Update(_frameID, ref result);
             }
+            _result = result;
         }
 
-        //after the camera has rendered into the RTT pass's texture: post-process it, or copy it, to the screen
+        //after the camera has rendered into the RTT pass's texture and has its screen back: post-process,
+        //or copy, to the screen the last result of the passes' Update chain (the RTT pass's texture, or
+        //the distortion pass's own one in its Version 0)
         private void OnPostRender()
         {
             RenderPass rttRenderPass = GetRenderPass(RenderPassID.RPID_RTT);
             RenderTexture rt = null;
             if (rttRenderPass == null || !rttRenderPass.PostRender(ref rt))
                 return;
+            rt = _result;
 
             RenderPass postProcessRenderPass = GetRenderPass(RenderPassID.RPID_POSTPROCESS);
             if (_hasPostProcess && postProcessRenderPass != null)

@@ -72,7 +72,7 @@ namespace Game.UI.UIComponent
         private void AddMarker(int total, RectTransform view)
         {
             GameObject marker = Instantiate(_template);
-            marker.transform.SetParent(transform, false);
+            marker.transform.SetParent(transform);
             marker.SetActive(true);
             _markers.Add(marker);
             PlaceMarker(_markers.Count - 1, total, view);
