@@ -54,7 +54,7 @@ namespace Tests
             skin.sharedMaterial = Queue(2000);
             particles = Add<ParticleSystem>("Particles");
             emitter = particles.gameObject;
-            emitter.AddComponent<ParticleSystemRenderer>().sharedMaterial = Queue(3000);
+            emitter.GetComponent<ParticleSystemRenderer>().sharedMaterial = Queue(3000);
             legacyParticles = Add<ParticleRenderer>("LegacyParticles").gameObject;
             legacyParticles.GetComponent<Renderer>().sharedMaterial = Queue(3000);
             animators = new[] { Add<Animator>("Hero"), Add<Animator>("Monster") };

@@ -230,7 +230,7 @@ namespace Tests
                 GameObject go = new GameObject("Effect"), ps = new GameObject("Particles");
                 go.transform.position = start;
                 ps.transform.SetParent(go.transform);
-                ps.AddComponent<ParticleSystem>().gameObject.AddComponent<ParticleSystemRenderer>().sharedMaterial = new Material(Shader.Find("P"));
+                ps.AddComponent<ParticleSystem>().GetComponent<ParticleSystemRenderer>().sharedMaterial = new Material(Shader.Find("P"));
                 return Add(go, setup).gameObject;
             };
             GameObject fixedOne = make(p => p.ZOffset = 2), dynamic = make(p => { p.ZOffset = 2; p.Dynamic = true; });

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Animator, Animation, AudioSource, Terrain and ParticleSystem components
 // (UnityEngine.dll): the settings and play state scripts set and read; nothing is animated,
-// played or simulated.
+// played or simulated. A ParticleSystem comes with its ParticleSystemRenderer, as in Unity.
 using System.Text;
 
 namespace UnityEngine
@@ -57,6 +57,7 @@ namespace UnityEngine
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
     }
 
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         public bool enableEmission { get; set; } = true;
