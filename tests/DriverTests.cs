@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -220,6 +222,32 @@ namespace Tests
             Press("btnConfirm");
             Assert.True(RunUntil(() => IsSetUp(go)));
             Assert.Null(Shown("ConfirmBox(Clone)/Canvas/labTip"));
+        }
+
+        static string RepoRoot([CallerFilePath] string file = null)
+        {
+            return Path.GetDirectoryName(Path.GetDirectoryName(file));
+        }
+
+        [Fact]
+        public void TheReadmeStartCommandRunsTheGameAgainstItsServerAndEndsWithThePlayersStatus()
+        {
+            var start = new ProcessStartInfo("bash", "-c \"stubs/server/run-driver.sh '" + m_Folder + "' 2>&1\"")
+            {
+                WorkingDirectory = RepoRoot(), UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+            };
+            using (Process script = Process.Start(start))
+            {
+                string line;
+                while ((line = script.StandardOutput.ReadLine()) != null && !line.StartsWith("[Server] GET /cfg.xml"))
+                {
+                }
+                Assert.NotNull(line);
+                script.StandardInput.WriteLine("quit");
+                script.StandardOutput.ReadToEnd();
+                script.WaitForExit();
+                Assert.Equal(0, script.ExitCode);
+            }
         }
     }
 }

@@ -2,7 +2,8 @@
 # The game's start against a local update server: builds the Player and stubs/server, starts the
 # server on a free loopback port (it points the game at itself through the persisted
 # system_config.xml override in the persistent folder), runs `Player driver` with that folder
-# (standard input goes to the Player: ok / cancel for a confirm box, quit), then stops the server.
+# (standard input goes to the Player: ok / cancel for a confirm box, quit), then stops the server;
+# it ends with the Player's exit status.
 #   stubs/server/run-driver.sh <persistent-folder> [--sdk-fail] [server options: --wrong-md5,
 #       --no-upload-log, --slow <ms>, --down-for <s>, --port <n>]
 set -e
@@ -29,7 +30,7 @@ config="$folder/RuntimeResource/Config/system_config.xml"
 rm -f "$config"
 mono stubs/server/bin/Debug/net48/Server.exe --persistent "$folder" "${server_args[@]}" &
 server=$!
-trap 'kill $server 2>/dev/null; wait $server 2>/dev/null' EXIT
+trap 'kill $server 2>/dev/null; wait $server 2>/dev/null || true' EXIT
 while [ ! -f "$config" ]; do
     kill -0 $server 2>/dev/null || { echo "the server did not start" >&2; exit 1; }
     sleep 0.1
