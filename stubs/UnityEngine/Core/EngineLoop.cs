@@ -43,7 +43,6 @@ namespace UnityEngine
                     s_Visible.Remove(renderer);
                     if (renderer != null)
                     {
-                        renderer.isVisible = false;
                         SendToAll(renderer.gameObject, "OnBecameInvisible");
                     }
                 }
@@ -121,7 +120,6 @@ namespace UnityEngine
                 s_SeenThisFrame.Add(renderer);
                 if (s_Visible.Add(renderer))
                 {
-                    renderer.isVisible = true;
                     SendToAll(renderer.gameObject, "OnBecameVisible");
                 }
             }

@@ -21,8 +21,8 @@ namespace UnityEngine
             m_Distance = d;
         }
 
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public Vector3 normal { get { return m_Normal; } }
+        public float distance { get { return m_Distance; } }
 
         public override string ToString()
         {

@@ -28,11 +28,6 @@ namespace UnityEngine
             ThreadPool.QueueUserWorkItem(state => Download());
         }
 
-        public bool isDone
-        {
-            get { return m_IsDone; }
-        }
-
         bool IEngineAwaitable.IsDone
         {
             get { return m_IsDone; }

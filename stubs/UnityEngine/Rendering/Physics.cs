@@ -36,29 +36,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        internal Collider m_Collider;
-        internal Vector3 m_Point;
-        internal float m_Distance;
-
-        public Collider collider
-        {
-            get { return m_Collider; }
-        }
-
-        public Vector3 point
-        {
-            get { return m_Point; }
-        }
-
-        public float distance
-        {
-            get { return m_Distance; }
-        }
-
-        public Transform transform
-        {
-            get { return m_Collider != null ? m_Collider.transform : null; }
-        }
     }
 
     public static class Physics
@@ -140,13 +117,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Vector3 centre = origin + dir * distance;
-                hits.Add(new RaycastHit
-                {
-                    m_Collider = collider,
-                    m_Point = ClosestPointOnBox(centre, min, max),
-                    m_Distance = distance
-                });
+                hits.Add(new RaycastHit());
             }
             return hits;
         }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Renderer and its kinds (MeshRenderer, SkinnedMeshRenderer,
-// ParticleSystemRenderer, the legacy ParticleRenderer) (UnityEngine.dll): materials, visibility,
+// ParticleSystemRenderer, the legacy ParticleRenderer) (UnityEngine.dll): materials,
 // shadow and lightmap settings, and world bounds from the mesh and the transform.
 namespace UnityEngine
 {
@@ -17,9 +17,6 @@ namespace UnityEngine
         private Material m_Instance;
 
         public bool enabled { get; set; } = true;
-
-        // Set by the frame loop's visibility test against each camera.
-        public bool isVisible { get; internal set; }
 
         public Material sharedMaterial
         {

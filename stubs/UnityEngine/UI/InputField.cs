@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI.InputField (UI module): its text (cut to characterLimit and
-// shown in textComponent) and focus. A press, a selection or a submit focuses the field and opens
-// the keyboard through the project's non-stock overridable OpenInputKeyboard; deselecting or
-// disabling closes it. No typing is simulated: the host sets text.
+// shown in textComponent) and focus. A press, a selection or a submit focuses the field and calls
+// the project's non-stock overridable OpenInputKeyboard; deselecting or disabling unfocuses it.
+// No typing is simulated: the host sets text.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -12,9 +12,6 @@ namespace UnityEngine.UI
         string m_Text = string.Empty;
         int m_CharacterLimit;
         bool m_Focused;
-
-        // Set by the base OpenInputKeyboard; cleared when the field loses focus.
-        internal bool keyboardOpen;
 
         public string text
         {
@@ -94,7 +91,6 @@ namespace UnityEngine.UI
         // Non-stock hook (the project's platform keyboards override it).
         protected virtual void OpenInputKeyboard()
         {
-            keyboardOpen = true;
         }
 
         void ActivateInputField()
@@ -110,7 +106,6 @@ namespace UnityEngine.UI
         void DeactivateInputField()
         {
             m_Focused = false;
-            keyboardOpen = false;
         }
     }
 }
