@@ -3,7 +3,8 @@ using UnityEngine;
 
 namespace Game.Shading.Runtime
 {
-    //Kept on a camera (RenderPassPipelineManager adds it): runs the camera's render passes each frame
+    //Kept on a camera (RenderPassPipelineManager adds it): runs the camera's render passes each frame and
+    //hands the last result of their Update chain to the post-process pass or the screen
     public class RenderPassPipeline : MonoBehaviour
     {
         private SortedDictionary<RenderPassID, RenderPass> _renderPasses = new SortedDictionary<RenderPassID, RenderPass>();
