@@ -147,11 +147,7 @@ namespace DevTools
         void Start()
         {
             mSearchInput = PlayerPrefs.GetString(PrefKey_LastSearchInput, "");
-            foreach (var str in mSearchInput.Split(new char[]{ ' ' }))
-            {
-                if (!string.IsNullOrEmpty(str))
-                    mSearchTokens.Add(str);
-            }
+            UpdateSearchTokens();
         }
 
         void OnGUI()
@@ -204,16 +200,20 @@ namespace DevTools
                 if (searchInput != mSearchInput)
                 {
                     PlayerPrefs.SetString(PrefKey_LastSearchInput, mSearchInput);
-
-                    mSearchTokens.Clear();
-                    foreach (var str in mSearchInput.Split(new char[]{ ' ' }))
-                    {
-                        if (!string.IsNullOrEmpty(str))
-                            mSearchTokens.Add(str);
-                    }
+                    UpdateSearchTokens();
                 }
             }
             GUILayout.EndHorizontal();
+        }
+
+        void UpdateSearchTokens()
+        {
+            mSearchTokens.Clear();
+            foreach (var str in mSearchInput.Split(new char[]{ ' ' }))
+            {
+                if (!string.IsNullOrEmpty(str))
+                    mSearchTokens.Add(str);
+            }
         }
         
         void UserWinFunc()

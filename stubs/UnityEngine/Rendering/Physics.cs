@@ -112,8 +112,7 @@ namespace UnityEngine
                     continue;
                 }
                 Vector3 grow = new Vector3(radius, radius, radius);
-                float distance;
-                if (!RayBox(origin, dir, min - grow, max + grow, maxDistance, out distance))
+                if (!RayBox(origin, dir, min - grow, max + grow, maxDistance))
                 {
                     continue;
                 }
@@ -122,8 +121,8 @@ namespace UnityEngine
             return hits;
         }
 
-        // Slab test: the distance along dir (unit length) at which the ray enters the box, within maxDistance.
-        private static bool RayBox(Vector3 origin, Vector3 dir, Vector3 min, Vector3 max, float maxDistance, out float distance)
+        // Slab test: whether the ray along dir (unit length) enters the box within maxDistance.
+        private static bool RayBox(Vector3 origin, Vector3 dir, Vector3 min, Vector3 max, float maxDistance)
         {
             float[] o = { origin.x, origin.y, origin.z };
             float[] d = { dir.x, dir.y, dir.z };
@@ -131,7 +130,6 @@ namespace UnityEngine
             float[] hi = { max.x, max.y, max.z };
             float tMin = 0f;
             float tMax = maxDistance;
-            distance = 0f;
             for (int axis = 0; axis < 3; axis++)
             {
                 if (d[axis] == 0f)
@@ -157,7 +155,6 @@ namespace UnityEngine
                     return false;
                 }
             }
-            distance = tMin;
             return true;
         }
 
