@@ -75,7 +75,7 @@ namespace Tests
         [Fact]
         public void RadicalBlurGivesCenterStepWidthScaleAndVary()
         {
-            AddToCamera<RadicalBlur>(r =>
+            RadicalBlur radical = AddToCamera<RadicalBlur>(r =>
             {
                 r._Center = new Vector2(0.3f, 0.6f);
                 r._Start = 0.2f;
@@ -101,6 +101,10 @@ namespace Tests
             Assert.Same(blits[1].Target, combine.GetTexture("_Blur"));
             Assert.Null(blits[2].Target);
             Assert.Empty(EngineHost.TemporaryTextures);
+
+            UnityEngine.Object.Destroy(radical);
+            EngineHost.Frame();
+            Assert.True(blits[0].Material == null && blur == null && combine == null);
         }
 
         [Fact]

@@ -37,9 +37,9 @@ namespace Tests
         }
 
         // the performance test scene
-        QualitySwitch Scene(bool fps = true, bool memory = false)
+        QualitySwitch Scene(bool fps = true, bool memory = false, bool withTerrain = true)
         {
-            terrain = Add<Terrain>("Terrain").gameObject;
+            terrain = withTerrain ? Add<Terrain>("Terrain").gameObject : null;
             sun = Add<Light>("Sun");
             sun.type = LightType.Directional;
             sun.enabled = false;
@@ -137,6 +137,11 @@ namespace Tests
             Assert.Equal(LightShadows.Hard, sun.shadows);
             Click("ShowUI");
             Assert.Equal(15, EngineHost.Gui.Count);
+
+            EngineHost.Reset(); // a scene without terrain starts all the same
+            Scene(fps: false, withTerrain: false);
+            Assert.True(sun.enabled);
+            Log("Game Profiler Start");
         }
 
         [Fact]

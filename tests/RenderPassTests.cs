@@ -183,12 +183,15 @@ namespace Tests
             var copy = Draws("Blit").First();
             Assert.Equal(new object[] { rtt.RTOutput, published, RenderPass.g_BlitMaterial }, new object[] { copy.Source, copy.Target, copy.Material });
             Assert.Same(rtt.RTOutput, CameraDraw("DistortCamera").Target);
+            // the published copy stays out of the pool while it is bound, and goes back with the pass
+            Assert.NotSame(published, RenderTexture.GetTemporary(320, 180, 0, rtt.RTOutput.format));
 
             // the distortion pass gone, the post-process pass keeps the RTT pass and the layer comes back
             explosion.enabled = false;
             EngineHost.Frame();
             var main = CameraDraw("Main Camera");
             Assert.Equal(new object[] { rtt.RTOutput, -1 }, new object[] { main.Target, main.CullingMask });
+            Assert.DoesNotContain(published, EngineHost.TemporaryTextures);
             bloom.enabled = false;
             Assert.Equal("", Passes(camera));
         }
@@ -212,6 +215,7 @@ namespace Tests
             var blurs = Draws("Blit");
             Assert.True(blurs.Length == 2 && blurs.All(b => b.Material == RenderPass.g_BlitMaterial && b.Pass == 2));
             Assert.Same(normalDepth.Target, Shader.GetGlobalTexture("_GlobalNormalDepthTex"));
+            Assert.NotSame(normalDepth.Target, RenderTexture.GetTemporary(320, 180, 16, RenderTextureFormat.ARGB32));
             Assert.Equal(new Vector4(0.3f, 18f, 17.7f, 1f / 17.7f), Shader.GetGlobalVector("_NormalDepthCameraParams"));
 
             Material material = grading.MateralApply;

@@ -130,6 +130,9 @@ namespace Tests
             l.enabled = false;
             Assert.Equal(Vector4.zero, Shader.GetGlobalVector("g_lightningColor") + Shader.GetGlobalVector("g_lightningDir"));
             Assert.False(a.IsKeywordEnabled("LIGHTNING_ON") || b.IsKeywordEnabled("LIGHTNING_ON"));
+            l.enabled = true; // enabled again, the next Update sets the keyword again
+            EngineHost.Frame();
+            Assert.True(a.IsKeywordEnabled("LIGHTNING_ON") && late.IsKeywordEnabled("LIGHTNING_ON"));
         }
 
         [Fact]
@@ -240,8 +243,12 @@ namespace Tests
             EngineHost.Frame();
             Vector3 toward = -cam.transform.forward * 2;
             Near(start + toward, fixedOne.transform.position);
-            Near(start + toward * 2, dynamic.transform.position);
+            Near(start + toward, dynamic.transform.position);
             Near(start, shaded.transform.position);
+            dynamic.transform.position = fixedOne.transform.position = start + Vector3.up; // only the dynamic one follows
+            EngineHost.Frame();
+            Near(start + toward, fixedOne.transform.position);
+            Near(start + Vector3.up + toward, dynamic.transform.position);
         }
 
         [Fact]
@@ -263,7 +270,8 @@ namespace Tests
         public void SetQualityAppliesEachLevelOnce()
         {
             // Static state: back to how the game starts.
-            typeof(Q).GetField("bInitialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            FieldInfo initialized = typeof(Q).GetField("bInitialized", BindingFlags.Static | BindingFlags.NonPublic);
+            initialized.SetValue(null, false);
             Q.Quality = Q.QUALITYLEVEL.QL_ULTRA;
             // LOD, shadow distance, post, bloom, dof, grading, radial, screen distortion, shadow, distort effect
             string[] expected = { "300 8 True True True 0 True True True True", "250 8 True True True 0 True True True False",
@@ -286,6 +294,11 @@ namespace Tests
             Shader.globalMaximumLOD = 999;
             Q.SetQuality(Q.QUALITYLEVEL.QL_ULTRA);
             Assert.Equal(999, Shader.globalMaximumLOD);
+
+            // the first call applies its level even when it is the one the game starts with
+            initialized.SetValue(null, false);
+            Q.SetQuality(Q.QUALITYLEVEL.QL_ULTRA);
+            Assert.Equal("300 8", Shader.globalMaximumLOD + " " + QualitySettings.shadowDistance);
         }
     }
 }

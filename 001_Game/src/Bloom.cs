@@ -49,6 +49,19 @@ public class Bloom : MonoBehaviour
         }
     }
 
+    // The materials are hidden and unsaved, so nothing else destroys them.
+    void OnDestroy()
+    {
+        if (_DownsampleMax4x)
+            DestroyImmediate(_DownsampleMax4x);
+        if (_GetBright)
+            DestroyImmediate(_GetBright);
+        if (_GaussBlur)
+            DestroyImmediate(_GaussBlur);
+        if (_CombineBloom)
+            DestroyImmediate(_CombineBloom);
+    }
+
     // detect if the system supports all necessary assets and settings
     public bool IsSupported()
     {

@@ -32,6 +32,7 @@ public class Lightning : MonoBehaviour
 	{
 		Shader.SetGlobalVector("g_lightningColor", new Vector4(0, 0, 0, 0));
 		Shader.SetGlobalVector("g_lightningDir", Vector3.zero);
+		enableLightningForAll = false;
 
 		MeshRenderer[] meshRenders = FindObjectsOfType<MeshRenderer>();
 

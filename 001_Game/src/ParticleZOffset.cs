@@ -11,6 +11,7 @@ public class ParticleZOffset : MonoBehaviour
     Camera CameraMain = null;
     Transform tm = null;
     Vector3 org_pos = new Vector3(-100000f, -100000f, -100000f);
+    Vector3 dynamic_pos = new Vector3(-100000f, -100000f, -100000f);
     // Use this for initialization
     void OnEnable()
     {
@@ -78,9 +79,12 @@ public class ParticleZOffset : MonoBehaviour
         }
         else
         {
-            Vector3 p = CameraMain.worldToCameraMatrix.MultiplyPoint(tm.position);
+            // Only a position set elsewhere since the last frame is taken as the new origin, so the offset is not added twice.
+            if (tm.position != dynamic_pos)
+                org_pos = tm.position;
+            Vector3 p = CameraMain.worldToCameraMatrix.MultiplyPoint(org_pos);
             p.z += ZOffset;
-            tm.position = CameraMain.cameraToWorldMatrix.MultiplyPoint(p);
+            tm.position = dynamic_pos = CameraMain.cameraToWorldMatrix.MultiplyPoint(p);
         }
     }
 }

@@ -42,6 +42,17 @@ public class RadicalBlur : MonoBehaviour
         _Combine.hideFlags = HideFlags.HideAndDontSave;
     }
 
+    // The materials are hidden and unsaved, so nothing else destroys them.
+    void OnDestroy()
+    {
+        if (_DownsampleMax4x)
+            DestroyImmediate(_DownsampleMax4x);
+        if (_RadicalBlur)
+            DestroyImmediate(_RadicalBlur);
+        if (_Combine)
+            DestroyImmediate(_Combine);
+    }
+
     // detect if the system supports all necessary assets and settings
     public bool IsSupported()
     {

@@ -45,7 +45,7 @@ namespace Game.PerformanceProfiler
 		private void Start()
 		{
 			QualitySettings.pixelLightCount = 0;
-			terrain = FindObjectOfType<Terrain>().gameObject;
+			terrain = FindObjectOfType<Terrain>()?.gameObject;
 			prs = FindObjectsOfType<ParticleRenderer>();
 			particleSystems = FindObjectsOfType<ParticleSystem>();
 			animators = FindObjectsOfType<Animator>();
@@ -333,7 +333,7 @@ namespace Game.PerformanceProfiler
 			Renderer[] renderers = FindObjectsOfType<Renderer>();
 			for(int i = 0; i < renderers.Length; i++)
 			{
-				if(renderers[i].sharedMaterial.renderQueue >= 2450 && renderers[i].sharedMaterial.renderQueue < 3000)
+				if(renderers[i].sharedMaterial && renderers[i].sharedMaterial.renderQueue >= 2450 && renderers[i].sharedMaterial.renderQueue < 3000)
 				{
 					renderers[i].enabled = alphaTestEnable;
 				}
@@ -345,7 +345,7 @@ namespace Game.PerformanceProfiler
 			Renderer[] renderers = FindObjectsOfType<Renderer>();
 			for(int i = 0; i < renderers.Length; i++)
 			{
-				if(renderers[i].sharedMaterial.renderQueue >= 3000)
+				if(renderers[i].sharedMaterial && renderers[i].sharedMaterial.renderQueue >= 3000)
 				{
 					renderers[i].enabled = alphaBlendEnable;
 				}
@@ -432,6 +432,8 @@ namespace Game.PerformanceProfiler
 			private float lastInterval;
 			private int frames = 0;
 			private float updateInterval = 1;
+			private float FPS_SUM, MS_SUM;
+			private int intervals = 0;
 
 			private GUIText gui;
 			private StringBuilder sb;
@@ -488,6 +490,10 @@ namespace Game.PerformanceProfiler
 					MS_MIN = Mathf.Min(MS, MS_MIN);
 					MS_MAX = Mathf.Max(MS, MS_MAX);
 
+					FPS_SUM += FPS;
+					MS_SUM += MS;
+					++intervals;
+
                     sb.Remove(0, sb.Length);
                     sb.Append(" MS : ");
                     sb.Append(MS);
@@ -515,8 +521,8 @@ namespace Game.PerformanceProfiler
 			{
 				Debug.Log("------------------ FPS Statistics Result ------------------");
 				
-				Debug.Log("FPS : min : " + FPS_MIN + " max : " + FPS_MAX + " avg : " + ((FPS_MIN + FPS_MAX) * 0.5f));
-				Debug.Log("MS : min : " + MS_MIN + " max : " + this.MS_MAX + " avg : " + ((MS_MIN + MS_MAX) * 0.5f)); 
+				Debug.Log("FPS : min : " + FPS_MIN + " max : " + FPS_MAX + " avg : " + (FPS_SUM / intervals));
+				Debug.Log("MS : min : " + MS_MIN + " max : " + this.MS_MAX + " avg : " + (MS_SUM / intervals)); 
 			}
 		}
 

@@ -28,9 +28,10 @@ namespace Game.Shading.Runtime
 
         public static void SetQuality(GameQualitySettings.QUALITYLEVEL lvl)
         {
+            bool bFirstCall = !bInitialized;
             OnInitialize();
 
-            if (Quality == lvl)
+            if (Quality == lvl && !bFirstCall)
             {
                 return;
             }

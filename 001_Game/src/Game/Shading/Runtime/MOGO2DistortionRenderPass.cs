@@ -253,6 +253,9 @@ namespace Game.Shading.Runtime
             // Integer division by four, so a 1280x720 output gives a 320x180 texture.
             int _width = _rttRenderPass.RTOutput.width / 4;
             int _height = _rttRenderPass.RTOutput.height / 4;
+            // The texture published last frame goes back to the pool only now that a new one replaces it.
+            if (_RTOutput != null)
+                RenderTexture.ReleaseTemporary(_RTOutput);
             _RTOutput = RenderTexture.GetTemporary(_width, _height, 0, _rttRenderPass.RTOutput.format);
             _RTOutput.filterMode = FilterMode.Bilinear;
 
@@ -261,7 +264,6 @@ namespace Game.Shading.Runtime
 
             //Save global variable
             Shader.SetGlobalTexture("_DistortionTexture", _RTOutput);
-            RenderTexture.ReleaseTemporary(_RTOutput);
 
         }//DistortDownScale
 
@@ -341,13 +343,20 @@ namespace Game.Shading.Runtime
                 _RTCamera.gameObject.SetActive(false);
 
             if (_distortGO != null)
+            {
+                GameObject.DestroyImmediate(_distortGO.GetComponent<MeshFilter>().sharedMesh);
+                GameObject.DestroyImmediate(_distortGO.GetComponent<MeshRenderer>().sharedMaterial);
                 GameObject.DestroyImmediate(_distortGO);
+            }
 
             // Clearing the reference makes Version0 allocate a fresh texture the next time it
-            // runs.
+            // runs. Version1's texture is a temporary one and goes back to the pool.
             if (_RTOutput != null)
             {
-                GameObject.DestroyImmediate(_RTOutput);
+                if (DistortionRenderPassSettings.UseVersion == 1)
+                    RenderTexture.ReleaseTemporary(_RTOutput);
+                else
+                    GameObject.DestroyImmediate(_RTOutput);
                 _RTOutput = null;
             }
 

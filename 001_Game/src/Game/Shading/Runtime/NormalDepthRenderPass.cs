@@ -72,6 +72,9 @@ namespace Game.Shading.Runtime
             int nWidth = _HostCamera.pixelWidth / NormalDepthRenderPassSettings.RTScale;
             int nHeight = _HostCamera.pixelHeight / NormalDepthRenderPassSettings.RTScale;
 
+            // The texture published last frame goes back to the pool only now that a new one replaces it.
+            if (_RTOutput != null)
+                RenderTexture.ReleaseTemporary(_RTOutput);
             _RTOutput = RenderTexture.GetTemporary(nWidth, nHeight, 16, RenderTextureFormat.ARGB32);
 
             _RTCamera.CopyFrom(_HostCamera);
@@ -93,7 +96,6 @@ namespace Game.Shading.Runtime
             NormalDepthRenderPassSettings.CameraFarClip-NormalDepthRenderPassSettings.CameraNearClip,
             1.0f/(NormalDepthRenderPassSettings.CameraFarClip-NormalDepthRenderPassSettings.CameraNearClip)));
 
-            RenderTexture.ReleaseTemporary(_RTOutput);
             RenderTexture.ReleaseTemporary(rtBlur);
             
             return true;
@@ -137,6 +139,11 @@ namespace Game.Shading.Runtime
             if(_RTCamera!=null)
             {
                 _RTCamera.gameObject.SetActive(false);
+            }
+            if (_RTOutput != null)
+            {
+                RenderTexture.ReleaseTemporary(_RTOutput);
+                _RTOutput = null;
             }
             return true;
         }
