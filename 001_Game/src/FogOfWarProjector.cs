@@ -88,6 +88,12 @@ public class FogOfWarProjector : MonoBehaviour {
 			Object.Destroy (_warFogRTT);
 			_warFogRTT = null;
 		}
+
+		if (_warFogTex != null)
+		{
+			Object.Destroy (_warFogTex);
+			_warFogTex = null;
+		}
 	}
 
 	private Vector4 TransformWorldCoordToUVCoord(Vector3 v3PosInWorld)

@@ -2,7 +2,7 @@
  * Renders the scene through a child helper camera into a texture the size of the screen. The
  * helper camera leaves out the "Distortion" layer. That texture is published as the global
  * _RefractionTex only while this camera renders, and is cleared afterwards. The helper camera is
- * enabled and disabled along with this component and is destroyed with it.
+ * enabled and disabled along with this component and is destroyed with it, as is the texture.
  */
 using UnityEngine;
 
@@ -66,6 +66,11 @@ public class MOGO2_ScreenDistortion : MonoBehaviour
         if (m_camera != null)
         {
             DestroyImmediate(m_camera.gameObject);
+        }
+        if (m_tex != null)
+        {
+            DestroyImmediate(m_tex);
+            m_tex = null;
         }
     }
 }

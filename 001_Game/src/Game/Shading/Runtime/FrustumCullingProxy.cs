@@ -6,6 +6,7 @@ namespace Game.Shading.Runtime
     public class FrustumCullingProxy : MonoBehaviour
     {
         private GameObject proxyGO;
+        private Mesh proxyMesh;
 
         void Start()
         {
@@ -19,6 +20,8 @@ namespace Game.Shading.Runtime
         void OnDestroy()
         {
             proxyGO = null;
+            if (proxyMesh != null)
+                Destroy(proxyMesh);
         }
 
         // just for render bounds at runtime in different platform(Editor, windows, android...)
@@ -28,7 +31,7 @@ namespace Game.Shading.Runtime
             {
                 Vector3[] vertices = { Vector3.right, Vector3.up, Vector3.forward };
                 int[] index = { 0, 1, 2 };
-                Mesh mesh = new Mesh();
+                Mesh mesh = proxyMesh = new Mesh();
                 mesh.vertices = vertices;
                 mesh.triangles = index;
                 Bounds bounds = gameObject.GetComponent<Renderer>().bounds;

@@ -65,6 +65,9 @@ namespace Game.Shading.Runtime
                 return;
             }
 
+            if (Camera.main == null)
+                return;
+
             bool inShadow = false;
             Vector3 point = Camera.main.WorldToScreenPoint(gameObject.transform.position);
             inShadow = (point.x < 0 || point.x > Camera.main.pixelWidth || point.y < 0 || point.y > Camera.main.pixelHeight);

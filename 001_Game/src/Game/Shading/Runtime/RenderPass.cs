@@ -128,7 +128,7 @@ namespace Game.Shading.Runtime
             if (_FrameID == frameId)
                 return true;
 
-            _FrameID++;
+            _FrameID = frameId;
 
             RecreateRT();
             return true;
