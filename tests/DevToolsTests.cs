@@ -136,8 +136,11 @@ namespace Tests
             EngineHost.EnterText(0, "anything");
             Click("执行");
             Assert.Equal("未实现网络消息发送命令，详见 GMPanel.SendNetMsg", Result());
+            // Likewise after choosing an item and opening another menu.
+            Click("打印系统信息", "帧率/...", "执行");
+            Assert.Equal("未实现网络消息发送命令，详见 GMPanel.SendNetMsg", Result());
 
-            Click("返回", "性能/...", "动作/...", "设置 BlendWeights Bones");
+            Click("返回", "返回", "性能/...", "动作/...", "设置 BlendWeights Bones");
             EngineHost.EnterText(0, "SetBlendWeightsBones 3");
             Click("执行");
             Assert.Equal("错误输入值，只允许 1，2，4", Result());
@@ -162,6 +165,8 @@ namespace Tests
 
             Click("返回", "返回", "返回", "性能/...", "镜头开关/...", "MainCamera", "执行");
             Assert.False(Object.FindObjectOfType<Camera>().enabled);
+            Click("返回", "3D 渲染开关/...", "MeshRenderer", "执行");
+            Assert.Equal("错误，没找到 UnityEngine.MeshRenderer", Result());
 
             // Destroys the scene's components but DevTools' own and the cameras (transforms refuse).
             Click("返回", "返回", "销毁/...", "基础组件/...", "Component", "执行");

@@ -189,8 +189,11 @@ namespace Tests
             Assert.Contains("Label: static Int32 Max", labels);
             Assert.DoesNotContain("Label: Int32 hidden", labels);
 
+            // Only the edited field is parsed back: one set since keeps its value.
+            sample.speed = 2f;
             Type(0, "12");
             Assert.Equal(12, sample.count);
+            Assert.Equal(2f, sample.speed);
             Type(6, "Angry");
             Assert.Equal(Mood.Angry, sample.mood);
             Type(0, "abc");

@@ -436,12 +436,13 @@ namespace DevTools
 				if (renderer)
 				{
 					var t = item.transform;
-					t.localPosition = renderer.bounds.center;
-					t.localEulerAngles = Vector3.zero;
+					t.position = renderer.bounds.center;
+					t.rotation = Quaternion.identity;
 					t.localScale = renderer.bounds.size;
 					item.sharedMesh = simpleMesh;
 				}
 			}
+			Destroy(obj);
 		}
 
 		private void ToggleLightmaps()
@@ -492,6 +493,7 @@ namespace DevTools
 
 		private void SetMainCameraFarPlane()
 		{
+			if (!CheckArgsLen(2)) return;
 			float val = Convert.ToSingle(mCurArgs[1]);
 			Camera.main.farClipPlane = val;
 			SetCurResult($"当前：{val}");
@@ -500,6 +502,7 @@ namespace DevTools
 		private void SetResolution()
 		{
 			mCurArgs = mCurInput.Split(' ');
+			if (!CheckArgsLen(2)) return;
 			float factor = Convert.ToSingle(mCurArgs[1]);
 			var width = (int)(ScreenUtil.DefaultWidth * factor);
 			var height = (int)(ScreenUtil.DefaultHeight * factor);
@@ -508,6 +511,7 @@ namespace DevTools
 
 		private void SetAALv()
 		{
+			if (!CheckArgsLen(2)) return;
 			int aalv = Convert.ToInt32(mCurArgs[1]);
 			QualitySettings.antiAliasing = aalv;
             SetCurResult($"设置完毕，当前：{QualitySettings.antiAliasing}");
@@ -515,6 +519,7 @@ namespace DevTools
 
 		private void SetMasterTextureLv()
 		{
+			if (!CheckArgsLen(2)) return;
 			int lookup = Convert.ToInt32(mCurArgs[1]);
 			QualitySettings.masterTextureLimit = lookup;
             SetCurResult($"设置完毕，当前：{QualitySettings.masterTextureLimit}");
@@ -537,6 +542,7 @@ namespace DevTools
 
 		private void SetFog()
 		{
+			if (!CheckArgsLen(4)) return;
 			bool enable = Convert.ToInt32(mCurArgs[1]) == 1;
 			float start = Convert.ToSingle(mCurArgs[2]);
 			float end = Convert.ToSingle(mCurArgs[3]);
@@ -872,12 +878,14 @@ namespace DevTools
 
 		private void SetFixedDeltaTime()
 		{
+			if (!CheckArgsLen(2)) return;
 			var d = Convert.ToSingle(mCurArgs[1]);
 			Time.fixedDeltaTime = d;
 		}
 
 		private void SetBlendWeightsBones()
 		{
+			if (!CheckArgsLen(2)) return;
 			int value = Convert.ToInt32(mCurArgs[1]);
 			SkinQuality quality = SkinQuality.Auto;
 			if (value == 1)
@@ -910,6 +918,7 @@ namespace DevTools
 		
 		private void SetAnimatorCullMode()
 		{
+			if (!CheckArgsLen(2)) return;
 			int value = Convert.ToInt32(mCurArgs[1]);
 			AnimatorCullingMode quality = AnimatorCullingMode.CullUpdateTransforms;
 			if (value == 0)
@@ -980,7 +989,7 @@ namespace DevTools
             {
                 var canvas = item as Canvas;
                 var nestCanvases = canvas.GetComponentsInChildren<Canvas>();
-                if (nestCanvases.Length > 0)
+                if (canvas == parentCanvas || nestCanvases.Length > 1)
                     continue;
                 num -= canvas.GetComponentsInChildren<CanvasRenderer>(true).Length;
             }
@@ -1019,6 +1028,7 @@ namespace DevTools
 		
 		private void MeasureRaycastCost()
 		{
+			if (!CheckArgsLen(4)) return;
 			int count = Convert.ToInt32(mCurArgs[1]);
 			int dist = Convert.ToInt32(mCurArgs[2]);
 			bool all = mCurArgs[3].IndexOf("1") != -1;
@@ -1026,8 +1036,8 @@ namespace DevTools
 			watch.Start();
 			var startT = watch.Elapsed.TotalSeconds;
 
-			Ray ray = new Ray();
-			int mask = 0;
+			Ray ray = new Ray(Vector3.zero, Vector3.forward);
+			int mask = ~0;
 			int nRet = 0;
 			if (all)
 			{
@@ -1050,6 +1060,7 @@ namespace DevTools
 
 		private void MeasureSphereastCost()
 		{
+			if (!CheckArgsLen(5)) return;
 			int count = Convert.ToInt32(mCurArgs[1]);
 			float radius = Convert.ToSingle(mCurArgs[2]);
 			int dist = Convert.ToInt32(mCurArgs[3]);
@@ -1058,8 +1069,8 @@ namespace DevTools
 			watch.Start();
 			var startT = watch.Elapsed.TotalSeconds;
 
-			Ray ray = new Ray();
-			int mask = 0;
+			Ray ray = new Ray(Vector3.zero, Vector3.forward);
+			int mask = ~0;
 			int nRet = 0;
 			if (all)
 			{
@@ -1082,6 +1093,7 @@ namespace DevTools
 
 		private void MeasureOverlapSphereCost()
 		{
+			if (!CheckArgsLen(3)) return;
 			int count = Convert.ToInt32(mCurArgs[1]);
 			int radius = Convert.ToInt32(mCurArgs[2]);
 
@@ -1089,7 +1101,7 @@ namespace DevTools
 			watch.Start();
 			var startT = watch.Elapsed.TotalSeconds;
 
-			int mask = 0;
+			int mask = ~0;
 			int nRet = 0;
 			Vector3 center = Vector3.zero;
 			for (int i = 0; i < count; ++i)
@@ -1105,7 +1117,11 @@ namespace DevTools
             var objs = FindObjectsOfType<T>();
             var t = typeof(T);
             var prop = t.GetProperty("enabled");
-            if (prop != null)
+            if (objs.Length == 0)
+            {
+                SetCurResult($"错误，没找到 {t}");
+            }
+            else if (prop != null)
             {
             	bool enabled = (bool)prop.GetValue(objs[0], null);
             	foreach (var obj in objs)

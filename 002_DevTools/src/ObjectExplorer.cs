@@ -231,7 +231,7 @@ namespace DevTools
                                     continue;
                                 if (CanConvertFromString(val))
                                     continue;
-                                if (val.GetType().GetFields(CombineFlags_AllStatic).Length == 0)
+                                if (val.GetType().GetFields(BindingFlagsCombine.All).Length == 0)
                                     continue;
                                 AddObjectImpl(mAutoRetrievedNonUnityDatas, val);
                             }

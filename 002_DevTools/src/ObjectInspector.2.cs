@@ -150,11 +150,12 @@ namespace DevTools {
                                 if (GUILayout.Button("Delete", GUILayout.ExpandWidth(false))) {
                                     fi.SetValue(mTargetData.target, null);          // 删除string引用
                                     mTargetData.fieldInputs[i] = null;              // 删除编辑器缓存数据
+                                    GUILayout.EndHorizontal();
                                     return;
                                 }
                             }
 
-                            if (GUI.changed) {
+                            if (newVal != inputdVal) {
                                 mTargetData.inputErrors[i] = null;
                                 try {
                                     TypeUtil.SetFieldFromString(mTargetData.target, fi, value.GetType(), newVal);
@@ -167,6 +168,7 @@ namespace DevTools {
                             if (error != null) {
                                 if (GUILayout.Button("EX", GUILayout.ExpandWidth(false))) {
                                     PushTarget(error);
+                                    GUILayout.EndHorizontal();
                                     return;
                                 }
                             }
@@ -176,6 +178,7 @@ namespace DevTools {
                                 var newVal = TypeUtil.GetDefaultValue(fieldType);
                                 fi.SetValue(mTargetData.target, newVal);
                                 mTargetData.fieldInputs[i] = newVal.ToString();
+                                GUILayout.EndHorizontal();
                                 return;
                             }
                         }
@@ -185,15 +188,18 @@ namespace DevTools {
                             if (GUILayout.Button("Create", GUILayout.ExpandWidth(false))) {
                                 var newVal = TypeUtil.GetDefaultValue(fieldType);
                                 fi.SetValue(mTargetData.target, newVal);
+                                GUILayout.EndHorizontal();
                                 return;
                             }
                         } else {
                             if (GUILayout.Button("Details", GUILayout.ExpandWidth(false))) {
                                 PushTarget(value);
+                                GUILayout.EndHorizontal();
                                 return;
                             }
                             if (GUILayout.Button("Delete", GUILayout.ExpandWidth(false))) {
                                 fi.SetValue(mTargetData.target, null);
+                                GUILayout.EndHorizontal();
                                 return;
                             }
                         }
@@ -234,7 +240,7 @@ namespace DevTools {
                         var inputVal = mTargetData.fieldInputs[fieldIdx];
                         var newInputVal = GUILayout.TextArea(inputVal, GUILayout.ExpandWidth(true));
                         mTargetData.fieldInputs[fieldIdx] = newInputVal;
-                        if (GUI.changed) {
+                        if (newInputVal != inputVal) {
                             mTargetData.inputErrors[fieldIdx] = null;
                             try {
                                 TypeUtil.SetFieldFromString(mTargetData.target, fieldInfo, valueObj.GetType(), newInputVal);
@@ -246,6 +252,7 @@ namespace DevTools {
                         if (error != null) {
                             if (GUILayout.Button("EX", GUILayout.ExpandWidth(false))) {
                                 PushTarget(error);
+                                GUILayout.EndHorizontal();
                                 return;
                             }
                         }
@@ -255,6 +262,7 @@ namespace DevTools {
                             var newVal = TypeUtil.GetDefaultValue(pType);
                             fieldInfo.SetValue(mTargetData.target, newVal);
                             mTargetData.fieldInputs[fieldIdx] = newVal.ToString();
+                            GUILayout.EndHorizontal();
                             return;
                         }
                     }
@@ -264,15 +272,18 @@ namespace DevTools {
                         if (GUILayout.Button("Create", GUILayout.ExpandWidth(false))) {
                             var newVal = TypeUtil.GetDefaultValue(pType);
                             fieldInfo.SetValue(mTargetData.target, newVal);
+                            GUILayout.EndHorizontal();
                             return;
                         }
                     } else {
                         if (GUILayout.Button(typeName, GUILayout.ExpandWidth(false))) {
                             PushTarget(valueObj);
+                            GUILayout.EndHorizontal();
                             return;
                         }
                         if (GUILayout.Button("Delete", GUILayout.ExpandWidth(false))) {
                             fieldInfo.SetValue(mTargetData.target, null);
+                            GUILayout.EndHorizontal();
                             return;
                         }
                     }
@@ -294,6 +305,7 @@ namespace DevTools {
                 GUILayout.Label("Return: ", GUILayout.ExpandWidth(false));
                 if (GUILayout.Button(retVal.ToString())) {
                     PushTarget(retVal);
+                    GUILayout.EndHorizontal();
                     return;
                 }
             }
@@ -331,6 +343,7 @@ namespace DevTools {
                 if (pi.CanWrite) {
                     if (GUILayout.Button("Set", GUILayout.ExpandWidth(false))) {
                         SwitchToPropertySetter(mTargetData.target, pi);
+                        GUILayout.EndHorizontal();
                         return;
                     }
                 }
@@ -383,14 +396,19 @@ namespace DevTools {
 
                 if (GUILayout.Button("Invoke", GUILayout.ExpandWidth(false))) {
                     if (mi.GetParameters().Length == 0) {
-                        if (mi.ReturnType.ToString() == "System.Void")
-                            mi.Invoke(mTargetData.target, null);
-                        else
-                            mTargetData.methodReturns[i] = mi.Invoke(mTargetData.target, null);
+                        try {
+                            if (mi.ReturnType.ToString() == "System.Void")
+                                mi.Invoke(mTargetData.target, null);
+                            else
+                                mTargetData.methodReturns[i] = mi.Invoke(mTargetData.target, null);
+                        } catch (Exception ex) {
+                            mTargetData.methodReturns[i] = ex;
+                        }
                         RefreshTargetData();
                     } else {
                         SwitchToMethodInvoker(mTargetData.target, mi);
                     }
+                    GUILayout.EndHorizontal();
                     return;
                 }
 
@@ -404,6 +422,7 @@ namespace DevTools {
                     } else {
                         if (GUILayout.Button(retVal.ToString(), GUILayout.ExpandWidth(false))) {
                             PushTarget(retVal);
+                            GUILayout.EndHorizontal();
                             return;
                         }
                     }
@@ -424,6 +443,8 @@ namespace DevTools {
                     GUILayout.Label(desc, GUILayout.ExpandWidth(false));
 
                     var obj = item;
+                    if (obj == null)
+                        continue;
                     var type = obj.GetType();
                     var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
                     for (int i = 0; i < fields.Length; i++) {

@@ -295,7 +295,7 @@ namespace DevTools
 		
 		private void Awake()
 		{
-			mWinId = (int)Time.realtimeSinceStartup;
+			mWinId = GetHashCode();
 			mWinRect = new Rect(50, 50, 400, 300);
 			mWinTitle = "ObjectConsole";
 			mScrollPos = new Vector2();
