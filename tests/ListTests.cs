@@ -116,7 +116,10 @@ namespace Tests
             list.SetGap(10, 20);
             list.SetGap(0, 0, KList.KListAspect.GreaterOrEqual8To5);
             list.SetPadding(5, 0, 0, 8);
+            List<int> created = new List<int>();
+            list.onAllItemCreated.AddListener(() => created.Add(list.ItemList.Count));
             list.SetDataList<TestItem>(Data(7));
+            Assert.Equal(new[] { 7 }, created);
             for (int i = 0; i < 7; i++)
             {
                 Assert.Equal(new Vector2(8 + (i / 3) * 120, -(5 + (i % 3) * 60)), Pos(list, i));
@@ -164,6 +167,13 @@ namespace Tests
             Assert.Equal(3, list.SelectedIndex);
             Assert.Equal(6, changed.Count);
             list.SelectedIndex = 9;
+            Assert.Equal(-1, list.SelectedIndex);
+            // Removing the selected item drops the selection.
+            list.SelectedIndex = 2;
+            list.RemoveItemAt(2);
+            Assert.Equal(-1, list.SelectedIndex);
+            list.SelectedIndex = 1;
+            list.RemoveAll();
             Assert.Equal(-1, list.SelectedIndex);
         }
 
@@ -225,6 +235,16 @@ namespace Tests
                 Assert.True(list[i].Visible);
             }
             Assert.Equal(new Vector2(100, -50), Pos(list, 4));
+
+            // A page change while the items are created a few a frame creates the rest at once.
+            list = MakeList<KPageableList>();
+            list.SetDirection(Dir.LeftToRight, 3, 2);
+            int created = 0;
+            list.onAllItemCreated.AddListener(() => created++);
+            list.SetDataList(0, typeof(TestItem), Data(20), 4);
+            list.CurrentPage = 2;
+            EngineHost.Frame();
+            Assert.Equal(new object[] { 18, 1, false, "d6", "d19" }, new object[] { list.ItemList.Count, created, list.IsExecutingCoroutine, list[0].Data, list[13].Data });
         }
 
         // "mask" 300 wide with "mask/content", arrows, and a pager 80 below whose marker template has a
@@ -307,6 +327,26 @@ namespace Tests
             Assert.Equal(-900f, ContentX(page));
             Assert.Equal("<---* ", State(page));
             Assert.Equal(3, list.OffsetItemCount);
+
+            // A swipe past the last page asks for the next, past the first for the previous, once each.
+            List<string> requests = new List<string>();
+            page.onRequestNextPage.AddListener(p => requests.Add("next" + p.CurrentPage));
+            page.onRequestPrePage.AddListener(p => requests.Add("pre" + p.CurrentPage));
+            Action<float> swipe = dx =>
+            {
+                Drag(page, 200, 200 + dx);
+                for (int frame = 0; frame < 10 && page.IsMoving; frame++)
+                {
+                    EngineHost.Frame();
+                }
+            };
+            swipe(-100);
+            swipe(100);
+            page.CurrentPage = 0;
+            swipe(100);
+            swipe(-100);
+            swipe(-100);
+            Assert.Equal(new[] { "next3", "pre0" }, requests);
         }
 
         [Fact]
@@ -380,6 +420,11 @@ namespace Tests
             Assert.Equal("0 0 0, 0 0 0 closed", swipe(100));
             // Up to the gap (content up to twice).
             Assert.Equal("-60 -120 -60, -60 -60 -60 open", swipe(-200));
+            // A drag that starts on a button, not on an item, leaves vertical scrolling on.
+            scroll.vertical = true;
+            item.BtnMask.OnPointerDown(Pointer());
+            scroll.OnBeginDrag(Pointer(0, -5));
+            Assert.True(scroll.vertical);
         }
     }
 }

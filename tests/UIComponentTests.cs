@@ -217,6 +217,9 @@ namespace Tests
                 Assert.Equal(50 * values[i] * Mathf.Cos(angle), v[4 * i + 1].position.y, 3);
                 Assert.Equal(v[4 * ((i + 1) % 5) + 1].position, v[4 * i + 2].position);
             }
+            // A resize alone rebuilds the pentagon at the new size.
+            pentagon.rectTransform.sizeDelta = new Vector2(200, 60);
+            Assert.Equal(30f, EngineHost.Vertices(pentagon)[1].position.y, 3);
             Assert.Throws<Exception>(() => pentagon.SetValues(new[] { 1f, 1f, 1f, 1f }));
         }
 

@@ -81,6 +81,7 @@ namespace Game.UI
         // 构建此 Image 的网格
         protected override void OnPopulateMesh(VertexHelper toFill)
         {
+            CalculatePostionsAndUVs();
             UIVertex vertex = UIVertex.simpleVert;
             vertex.color = color;
 

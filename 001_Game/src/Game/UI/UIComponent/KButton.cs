@@ -35,6 +35,7 @@ namespace Game.UI.UIComponent
 
         protected override void Awake()
         {
+            base.Awake();
             AddClickEventListener();
             SetButtonTextAligment();
 

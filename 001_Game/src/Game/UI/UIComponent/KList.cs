@@ -59,7 +59,7 @@ namespace Game.UI.UIComponent
         private KComponentEvent _onAllItemCreated;
 
         // 是否正在执行创建协程
-        private bool _isExecutingCoroutine;
+        protected bool _isExecutingCoroutine;
 
         private bool _enableAudio = false;
 
@@ -531,6 +531,7 @@ namespace Game.UI.UIComponent
                 }
 
                 UpdateItemListLayout();
+                InvokeAllItemCreated();
             }
             else
             {
@@ -865,6 +866,10 @@ namespace Game.UI.UIComponent
             RemoveItemEventListener(item);
             item.gameObject.SetActive(false);
             _itemList.RemoveAt(index);
+            if (item == _selectedItem)
+            {
+                _selectedItem = null;
+            }
             item.Dispose();
             Destroy(item.gameObject);
             UpdateItemListLayout();
@@ -884,6 +889,10 @@ namespace Game.UI.UIComponent
                 RemoveItemEventListener(item);
 
                 _itemList.RemoveAt(i);
+                if (item == _selectedItem)
+                {
+                    _selectedItem = null;
+                }
                 item.Dispose();
                 Destroy(item.gameObject);
             }

@@ -36,6 +36,7 @@ namespace Game.UI.UIComponent
             dataCount = dataList.Count;
             if (IsExecutingCoroutine) {
                 StopAllCoroutines();
+                _isExecutingCoroutine = false;
             }
 
             _dataList = dataList;
@@ -71,6 +72,9 @@ namespace Game.UI.UIComponent
 
                 if (IsExecutingCoroutine) {
                     StopAllCoroutines();
+                    _isExecutingCoroutine = false;
+                    RefreshAllItemPage();
+                    InvokeAllItemCreated();
                 }
 
                 int oldStartPage = this._startPage;

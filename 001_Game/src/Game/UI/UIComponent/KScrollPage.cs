@@ -166,9 +166,9 @@ namespace Game.UI.UIComponent
         {
             this._isMoving = true;
 
-            if (_currentPage == _totalPage && this._pointerEndX > this._pointerStartX) {
+            if (_currentPage == _totalPage - 1 && this._pointerEndX < this._pointerStartX) {
                 _isRequestNextPage = true;
-            } else if (_currentPage == 1 && this._pointerEndX < this._pointerStartX) {
+            } else if (_currentPage == 0 && this._pointerEndX > this._pointerStartX) {
                 _isRequestPrePage = true;
             }
 
@@ -196,8 +196,10 @@ namespace Game.UI.UIComponent
             this.OnPageChanged();
 
             if (_isRequestNextPage) {
+                _isRequestNextPage = false;
                 onRequestNextPage.Invoke(this);
             } else if (_isRequestPrePage) {
+                _isRequestPrePage = false;
                 onRequestPrePage.Invoke(this);
             }
         }

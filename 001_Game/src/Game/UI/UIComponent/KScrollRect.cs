@@ -107,9 +107,9 @@ namespace Game.UI.UIComponent
         private void OnBeginDragDeleteHandle(PointerEventData eventData, KScrollRect rect)
         {
             if (eventData.selectedObject != null) {
-                rect.vertical = false;
                 _selectedItem = eventData.selectedObject.GetComponent<KList.KListItemBase>();
                 if (_selectedItem != null) {
+                    rect.vertical = false;
                     _isDrag = true;
                 }
             }
