@@ -9,7 +9,9 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Default;
 using GameLoader;
+using Init.Update;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -175,6 +177,35 @@ namespace Tests
             Assert.True(RunUntil(() => IsSetUp(go)));
             Assert.Equal(new[] { "cfg.xml", "common.xml" }, m_Requests);
             Assert.Empty(m_Posts);
+
+            // A third: the newer language file is missing and VersionInfo has no GameLoaderVersion.
+            lock (m_Requests) { ServeCommon(Md5(m_Loader), lang + "\n25:x"); m_Files.Remove("lang.txt"); }
+            File.WriteAllText(Persisted("Config/VersionInfo.xml"), "<config><ProgramVersion>1</ProgramVersion><ResourceVersion>1</ResourceVersion><ProgressBarBgVersion>1</ProgressBarBgVersion></config>");
+            EngineHost.Reset();
+            go = StartGame();
+            Assert.True(RunUntil(() => IsSetUp(go)));
+            Assert.Equal(lang + "\n", File.ReadAllText(Persisted("Config/system_lang_cn.txt")));
+            Assert.Equal("1.0.1", XMLLoader.Parse(File.ReadAllText(Persisted("Config/VersionInfo.xml"))).GetNode("config>0>GameLoaderVersion>0")["_text"]);
+
+            // Shorter text or bytes replace a file whole; a reply with no declared length is read whole.
+            FileUtils.WriterFile(Persisted("Config/system_lang_cn.txt"), "1:a");
+            Assert.Equal("1:a\n", File.ReadAllText(Persisted("Config/system_lang_cn.txt")));
+            FileUtils.WriterFile(Persisted("Resources/bytes/gameloader.bytes"), new byte[] { 1 });
+            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Persisted("Resources/bytes/gameloader.bytes")));
+            Assert.Equal(m_Files["cfg.xml"], FileUtils.LoadByteFromHttp(m_Url + "cfg.xml"));
+
+            // A saved background that is no bundle still answers, with no texture.
+            bool answered = false;
+            HttpWrappr.instance.LoadWwwTexture2DInLocal(Persisted("Resources/bytes/gameloader.bytes"), (url, bg) => answered = bg == null);
+            Assert.True(RunUntil(() => answered));
+
+            // A background taller than the canvas is scaled to the canvas width, keeping its aspect.
+            DefaultProgressBar bar = new DefaultProgressBar();
+            GameObject skin = UnityEngine.Object.Instantiate(bar.prefab);
+            RectTransform bgRect = (RectTransform)skin.transform.Find("Canvas/Image_bg");
+            bgRect.sizeDelta = new Vector2(360, 800);
+            bar.UpdateSkin(skin);
+            Assert.Equal(new Vector2(720, 1600), bgRect.sizeDelta);
         }
 
         [Fact]

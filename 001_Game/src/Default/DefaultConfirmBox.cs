@@ -58,6 +58,10 @@ namespace Default
                 return;
             }
             Dispose();
+            if (this.prefab != skin)
+            {
+                UnityEngine.Object.Destroy(this.prefab);
+            }
             this.prefab = skin;
             SetSkin();
         }

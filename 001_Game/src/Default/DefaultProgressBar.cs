@@ -86,7 +86,7 @@ namespace Default
             }
             else
             {
-                bgRectTransform.sizeDelta = new Vector2(canvasSize.x, canvasSize.y * widthScale);
+                bgRectTransform.sizeDelta = new Vector2(canvasSize.x, bgSize.y * widthScale);
             }
         }
         private void LoadProgressBarBg()
@@ -122,6 +122,10 @@ namespace Default
                 return;
             }
             Dispose();
+            if (this.prefab != skin)
+            {
+                UnityEngine.Object.Destroy(this.prefab);
+            }
             this.prefab = skin;
             SetSkin();
         }

@@ -31,7 +31,7 @@ namespace Init.Update
             {
                 Directory.CreateDirectory(path);
             }
-            using (FileStream fs = File.OpenWrite(curPath))
+            using (FileStream fs = File.Create(curPath))
             {
                 StreamWriter writer = new StreamWriter(fs);
                 writer.WriteLine(content);
@@ -47,7 +47,7 @@ namespace Init.Update
                 Directory.CreateDirectory(path);
             }
 
-            using (FileStream fs = File.OpenWrite(curPath))
+            using (FileStream fs = File.Create(curPath))
             {
                 fs.Write(data, 0, data.Length);
                 fs.Flush();
@@ -68,9 +68,11 @@ namespace Init.Update
             byte[] data = null;
             using (BinaryReader reader = new BinaryReader(stream, System.Text.Encoding.UTF8))
             {
-                // Reads up to the length the server declared; the reader's encoding plays no part
-                // in ReadBytes.
-                data = reader.ReadBytes((int)response.ContentLength);
+                // Reads the body to its end, so a reply that declares no length (ContentLength -1,
+                // e.g. chunked) is read whole too.
+                MemoryStream ms = new MemoryStream();
+                reader.BaseStream.CopyTo(ms);
+                data = ms.ToArray();
                 reader.Close();
             }
 

@@ -48,6 +48,7 @@ namespace Init.Update
         #region 
         public byte[] DownloadGzipData(string url)
         {
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(url);
@@ -56,7 +57,7 @@ namespace Init.Update
                 http.Timeout = 3000;
                 http.ReadWriteTimeout = 3000;
                 http.Proxy = null;
-                HttpWebResponse response = (HttpWebResponse)http.GetResponse();
+                response = (HttpWebResponse)http.GetResponse();
                 Stream stream = response.GetResponseStream();
 
                 MemoryStream ms = new MemoryStream();
@@ -78,7 +79,8 @@ namespace Init.Update
             catch (Exception ex)
             {
                 // Any failure, timeouts included, is logged and turned into a null return instead
-                // of an exception.
+                // of an exception; a response already received is closed, which frees its connection.
+                if (response != null) response.Close();
                 Debug.LogError("DownloadGzipData Error:url=" + url + ",error=" + ex.Message);
                 return null;
             }
@@ -126,7 +128,7 @@ namespace Init.Update
                 // With isBytes true, or for a download that is not a bundle, both arrays are the
                 // raw bytes. For a bundle, the second is the first TextAsset's bytes. If the
                 // bundle has no TextAsset, GetTextAsset returns null, the access throws, and the
-                // catch reports null, null.
+                // catch unloads the bundle and reports null, null.
                 if (!isBytes)
                 {
                     if (www.assetBundle)
@@ -153,6 +155,7 @@ namespace Init.Update
             catch (Exception ex)
             {
                 DriverLogger.Error(string.Format("文件:{0} LoadBytes [Fail],reason:{1}", filePath, ex.Message), true);
+                if (www != null && www.assetBundle) www.assetBundle.Unload(false);
                 if (callback != null) callback(filePath, null, null);
             }
         }
@@ -182,7 +185,7 @@ namespace Init.Update
                 if (www.assetBundle)
                 {
                     // If mainAsset is not a TextAsset, the as-cast gives null and reading .text
-                    // throws; the catch reports the message.
+                    // throws; the catch unloads the bundle and reports the message.
                     if (callback != null) callback(filePath, (www.assetBundle.mainAsset as UnityEngine.TextAsset).text, string.Empty);
                     www.assetBundle.Unload(false);
                     www = null;
@@ -197,6 +200,7 @@ namespace Init.Update
             catch (Exception ex)
             {
                 DriverLogger.Error(string.Format("文件:{0} LoadText [Fail],reason:{1}", filePath, ex.Message), true);
+                if (www != null && www.assetBundle) www.assetBundle.Unload(false);
                 if (callback != null) callback(filePath, null, ex.Message);
             }
         }
@@ -208,9 +212,11 @@ namespace Init.Update
             {
                 AssetBundleCreateRequest abCreateRequest = AssetBundle.LoadFromMemoryAsync(assetBytes);
                 yield return abCreateRequest;
-                if (abCreateRequest.isDone)
+                // The request is done once yielded; bytes that are no bundle give no assetBundle.
+                if (abCreateRequest.assetBundle != null)
                 {
                     if (callback != null) callback(filePath, abCreateRequest.assetBundle.mainAsset as Texture2D);
+                    abCreateRequest.assetBundle.Unload(false);
                 }
                 else
                 {

@@ -218,7 +218,8 @@ namespace Init.Update
 			{
 				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
 
-				_loadPlatformCfgFailed = true;
+				// Step retries once an unreachable network is back; a failure with it up waits for the box.
+				_loadPlatformCfgFailed = Application.internetReachability == NetworkReachability.NotReachable;
 
 				confirmBox.Show(Driver.langList[19] + "(E0003)", onPlatformCfgExit, Driver.langList[6], Driver.langList[7], true);
 			}
@@ -311,7 +312,8 @@ namespace Init.Update
 				SendLoadCfgError(url, errorMsg);
 				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
                 
-				_loadCfgFailed = true;
+				// Step retries once an unreachable network is back; a failure with it up waits for the box.
+				_loadCfgFailed = Application.internetReachability == NetworkReachability.NotReachable;
 
 				confirmBox.Show(Driver.langList[19] + "(E0003)", onCfgExit, Driver.langList[6], Driver.langList[7], true);
 			}
@@ -364,12 +366,12 @@ namespace Init.Update
 					int num = array[i].IndexOf(":");
 					Driver.langList[i] = array[i].Substring(num + 1, array[i].Length - num - 1).Replace("\\n", "\n");
 				}
+				if (File.Exists(Driver.langUrl))
+				{
+					File.Delete(Driver.langUrl);
+				}
+				FileUtils.WriterFile(Driver.langUrl, content);
 			}
-			if (File.Exists(Driver.langUrl))
-			{
-				File.Delete(Driver.langUrl);
-			}
-			FileUtils.WriterFile(Driver.langUrl, content);
 			LoadProgram();
 		}
 
@@ -573,7 +575,9 @@ namespace Init.Update
 			XMLNode node2 = versionDoc.GetNode("config>0>ResourceVersion>0");
 			localGameLoaderVersionNode = versionDoc.GetNode("config>0>GameLoaderVersion>0");
 			XMLNode node3 = versionDoc.GetNode("config>0>ProgressBarBgVersion>0");
-			string text = localGameLoaderVersionNode["_text"] as string;
+			// With no GameLoaderVersion node the local version counts as 0, so the server's is downloaded
+			// and onLoaded adds the node.
+			string text = localGameLoaderVersionNode != null ? localGameLoaderVersionNode["_text"] as string : "0";
 			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgramVersion:{0}", node["_text"]));
 			DriverLogger.Info(string.Format("[UpdateMgr] Local ResourceVersion:{0}", node2["_text"]));
 			DriverLogger.Info(string.Format("[UpdateMgr] Local GameLoaderVersion:{0}", text));
@@ -637,7 +641,8 @@ namespace Init.Update
 				{
 					localGameLoaderVersionNode = new XMLNode();
 					localGameLoaderVersionNode["_name"] = "GameLoaderVersion";
-					XMLNodeList nodeList = versionDoc.GetNodeList("config");
+					XMLNodeList nodeList = new XMLNodeList();
+					versionDoc.GetNode("config>0")["GameLoaderVersion"] = nodeList;
 					nodeList.Push(localGameLoaderVersionNode);
 				}
 				localGameLoaderVersionNode["_text"] = serverGameLoaderVersion;
