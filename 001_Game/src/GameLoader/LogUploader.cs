@@ -86,6 +86,7 @@ namespace GameLoader
             {
                 Debug.Log("upload log:" + w.text);
             }
+            w.Dispose();
         }
         public byte[] GetUploadNumber()
         {

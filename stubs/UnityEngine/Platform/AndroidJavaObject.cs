@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         private readonly string m_ClassName;
 
@@ -25,6 +25,11 @@ namespace UnityEngine
         {
             string[] texts = Array.ConvertAll(args, arg => Convert.ToString(arg, CultureInfo.InvariantCulture));
             EngineHost.JavaCalls.Add(m_ClassName + "." + methodName + "(" + string.Join(", ", texts) + ")");
+        }
+
+        // Unity releases the Java reference here; the stand-in holds none.
+        public void Dispose()
+        {
         }
     }
 }

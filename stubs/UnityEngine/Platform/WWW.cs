@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    public class WWW : IEngineAwaitable
+    public class WWW : IEngineAwaitable, IDisposable
     {
         private readonly string m_Url;
         private readonly byte[] m_PostData;
@@ -52,6 +52,11 @@ namespace UnityEngine
         public AssetBundle assetBundle
         {
             get { return null; }
+        }
+
+        // Unity frees the request's native side here; the stand-in holds nothing to free.
+        public void Dispose()
+        {
         }
 
         private void Download()

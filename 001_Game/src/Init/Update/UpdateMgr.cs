@@ -234,6 +234,7 @@ namespace Init.Update
 		{
 			AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.quavelix.utils.Config");
 			string p4a_name = androidJavaClass.GetStatic<string>("platformName");
+			androidJavaClass.Dispose();
 			DriverLogger.Info("获取平台名称:" + p4a_name);
 			if (!string.IsNullOrEmpty(platformXml))
 			{
