@@ -22,7 +22,7 @@ namespace Init.Update
 
 		private string gameLoaderMd5;
 
-		private bool isCheckGameLoadermd5;
+		private bool isCheckGameLoaderMd5;
 
 		private string serverGameLoaderVersion;
 
@@ -38,11 +38,11 @@ namespace Init.Update
 
 		private XMLNode localGameLoaderVersionNode;
 
-		private XMLNode copyNode;
+		private XMLNode localCfgNode;
 
 		public static bool IsUseLoadLocalSystemConfig = false;
 
-		private string pathPrefex = Application.persistentDataPath + "/RuntimeResource/Config/{0}";
+		private string configPathFormat = Application.persistentDataPath + "/RuntimeResource/Config/{0}";
 
 		private bool _hasSendCfgError = false;
 
@@ -109,8 +109,7 @@ namespace Init.Update
 		public string GetRandomUrl(string url)
 		{
 			System.Random random = CreateRandom();
-			string text = string.Format("{0}?type={1}&ver={2}&sign={3}", url.Trim(), random.Next(100), random.Next(100), System.Guid.NewGuid().ToString().Substring(0, 8));
-			return text;
+			return string.Format("{0}?type={1}&ver={2}&sign={3}", url.Trim(), random.Next(100), random.Next(100), System.Guid.NewGuid().ToString().Substring(0, 8));
 		}
 
 		public void Update(Action callback)
@@ -122,51 +121,50 @@ namespace Init.Update
 
 		private void LoadSystemConfig()
 		{
-			string text = string.Empty;
+			string fileName = string.Empty;
 			try
 			{
 				beginTime = Environment.TickCount;
-				text = "system_config";
+				fileName = "system_config";
 				if (Application.platform == RuntimePlatform.Android)
 				{
-					text = "system_config_android";
+					fileName = "system_config_android";
 				}
 				if (Application.platform == RuntimePlatform.IPhonePlayer)
 				{
-					text = "system_config_ios";
+					fileName = "system_config_ios";
 				}
 				if (Application.platform == RuntimePlatform.WebGLPlayer)
 				{
-					text = "system_config_web";
+					fileName = "system_config_web";
 				}
-				DriverLogger.Info(string.Format("[UpdateMgr] 载入文件:{0} [Start]", text));
+				DriverLogger.Info(string.Format("[UpdateMgr] 载入文件:{0} [Start]", fileName));
 				string xmlContent = null;
-				string text2 = Application.persistentDataPath + "/RuntimeResource/Config/" + text + ".xml";
-				if (File.Exists(text2))
+				string localPath = Application.persistentDataPath + "/RuntimeResource/Config/" + fileName + ".xml";
+				if (File.Exists(localPath))
 				{
 					IsUseLoadLocalSystemConfig = true;
-					xmlContent = File.ReadAllText(text2);
-					DriverLogger.Info("外部目录加载：" + text2);
+					xmlContent = File.ReadAllText(localPath);
+					DriverLogger.Info("外部目录加载：" + localPath);
 				}
 				else
 				{
 					IsUseLoadLocalSystemConfig = false;
-					UnityEngine.Object @object = Resources.Load(text);
-					xmlContent = @object.ToString();
-					Resources.UnloadAsset(@object);
-					DriverLogger.Info("SD卡目录加载" + text + ".xml");
+					UnityEngine.Object asset = Resources.Load(fileName);
+					xmlContent = asset.ToString();
+					Resources.UnloadAsset(asset);
+					DriverLogger.Info("SD卡目录加载" + fileName + ".xml");
 				}
-				XMLNode xMLNode = XMLLoader.Parse(xmlContent);
-				XMLNode node = xMLNode.GetNode("config>0>cfg>0");
-				string text3 = string.Empty;
-				copyNode = node;
-				XMLNode node2 = xMLNode.GetNode("config>0>useplatformflag>0");
-				text3 = node2.GetValue("@is_use_platform_url");
-				DriverLogger.Info("is_use_platform_url-----------" + text3);
-				if (text3 == "1" && !IsUseLoadLocalSystemConfig)
+				XMLNode configDoc = XMLLoader.Parse(xmlContent);
+				XMLNode cfgNode = configDoc.GetNode("config>0>cfg>0");
+				localCfgNode = cfgNode;
+				XMLNode platformFlagNode = configDoc.GetNode("config>0>useplatformflag>0");
+				string usePlatformUrl = platformFlagNode.GetValue("@is_use_platform_url");
+				DriverLogger.Info("is_use_platform_url-----------" + usePlatformUrl);
+				if (usePlatformUrl == "1" && !IsUseLoadLocalSystemConfig)
 				{
-					XMLNode node3 = xMLNode.GetNode("config>0>platformcfg>0");
-					GAME_CFG = node3.GetValue("@platform_url");
+					XMLNode platformCfgNode = configDoc.GetNode("config>0>platformcfg>0");
+					GAME_CFG = platformCfgNode.GetValue("@platform_url");
 					LoadPlatformCfg(GAME_CFG);
 					DriverLogger.Info("LoadPlatformCfg-----------" + GAME_CFG);
 				}
@@ -174,18 +172,18 @@ namespace Init.Update
 				{
 					if (string.IsNullOrEmpty(cfgUrl))
 					{
-						cfgUrl = node.GetValue("@url");
+						cfgUrl = cfgNode.GetValue("@url");
 					}
-					DriverLogger.Info(string.Format("文件:{0}载入[OK],cost:{1}ms", text, Environment.TickCount - beginTime));
+					DriverLogger.Info(string.Format("文件:{0}载入[OK],cost:{1}ms", fileName, Environment.TickCount - beginTime));
 					progressBar.UpdateProgress(0.02f);
 					LoadCfg(cfgUrl);
 				}
-				xMLNode = null;
+				configDoc = null;
 			}
 			catch (System.Exception ex)
 			{
-				SendLoadLocalFileError(text, ex.StackTrace);
-				DriverLogger.Error(string.Format("载入文件:{0} [Fail],reason:{1}", text, ex.StackTrace));
+				SendLoadLocalFileError(fileName, ex.StackTrace);
+				DriverLogger.Error(string.Format("载入文件:{0} [Fail],reason:{1}", fileName, ex.StackTrace));
 				confirmBox.Show(Driver.langList[19] + "(E0002)", onExit, Driver.langList[7], null, false);
 			}
 		}
@@ -233,27 +231,27 @@ namespace Init.Update
 		private void LoadPlatformConfig()
 		{
 			AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.quavelix.utils.Config");
-			string p4a_name = androidJavaClass.GetStatic<string>("platformName");
+			string platformName = androidJavaClass.GetStatic<string>("platformName");
 			androidJavaClass.Dispose();
-			DriverLogger.Info("获取平台名称:" + p4a_name);
+			DriverLogger.Info("获取平台名称:" + platformName);
 			if (!string.IsNullOrEmpty(platformXml))
 			{
-				XMLNode xMLNode = XMLLoader.Parse(platformXml);
-				XMLNode node = xMLNode.GetNode("root>0>game_" + p4a_name + ">0");
-				if (node != null)
+				XMLNode platformDoc = XMLLoader.Parse(platformXml);
+				XMLNode gameNode = platformDoc.GetNode("root>0>game_" + platformName + ">0");
+				if (gameNode != null)
 				{
-					cfgUrl = (node["_text"] as string);
+					cfgUrl = (gameNode["_text"] as string);
 				}
-				DriverLogger.Info("动态获取平台环境:" + p4a_name + "-----------------" + cfgUrl);
-				xMLNode = null;
+				DriverLogger.Info("动态获取平台环境:" + platformName + "-----------------" + cfgUrl);
+				platformDoc = null;
 			}
-			DriverLogger.Info("platformName:" + p4a_name + "-----------------" + cfgUrl);
+			DriverLogger.Info("platformName:" + platformName + "-----------------" + cfgUrl);
 			if (string.IsNullOrEmpty(cfgUrl))
 			{
-				cfgUrl = copyNode.GetValue("@url");
+				cfgUrl = localCfgNode.GetValue("@url");
 			}
 			LoadCfg(cfgUrl);
-			copyNode = null;
+			localCfgNode = null;
 		}
 
 		private void onPlatformCfgExit(bool result)
@@ -270,12 +268,12 @@ namespace Init.Update
 
 		private void LoadCfg(string url)
 		{
-            string text = string.Format(this.pathPrefex, "cfg.xml");
-			if (File.Exists(text))
+            string localPath = string.Format(this.configPathFormat, "cfg.xml");
+			if (File.Exists(localPath))
 			{
-				DriverLogger.Info(string.Format("本地载入文件:{0} [Start]", text));
-				string text2 = File.ReadAllText(text);
-				onCfgLoaded(text, text2, string.Empty);
+				DriverLogger.Info(string.Format("本地载入文件:{0} [Start]", localPath));
+				string content = File.ReadAllText(localPath);
+				onCfgLoaded(localPath, content, string.Empty);
 			}
 			else
 			{
@@ -296,13 +294,13 @@ namespace Init.Update
 
 				progressBar.UpdateProgress(0.04f);
 				XMLNode xmlDoc = XMLLoader.Parse(cfgXml);
-				XMLNode node = xmlDoc.GetNode("root>0>parent>0");
-				XMLNode node2 = xmlDoc.GetNode("root>0>floatNotice>0");
-				if (node2 != null)
+				XMLNode parentNode = xmlDoc.GetNode("root>0>parent>0");
+				XMLNode floatNoticeNode = xmlDoc.GetNode("root>0>floatNotice>0");
+				if (floatNoticeNode != null)
 				{
-					progressBar.UpdateFloatTip(System.Text.RegularExpressions.Regex.Split(node2["_text"] as string, @"\s*\n\s*"));
+					progressBar.UpdateFloatTip(System.Text.RegularExpressions.Regex.Split(floatNoticeNode["_text"] as string, @"\s*\n\s*"));
 				}
-				commonUrl = (node["_text"] as string);
+				commonUrl = (parentNode["_text"] as string);
 
 				LoadCommon(commonUrl);
 
@@ -360,12 +358,12 @@ namespace Init.Update
 		{
 			if (!string.IsNullOrEmpty(content))
 			{
-				string[] array = content.Split('\n');
-				Driver.langList = new string[array.Length];
-				for (int i = 0; i < array.Length; i++)
+				string[] lines = content.Split('\n');
+				Driver.langList = new string[lines.Length];
+				for (int i = 0; i < lines.Length; i++)
 				{
-					int num = array[i].IndexOf(":");
-					Driver.langList[i] = array[i].Substring(num + 1, array[i].Length - num - 1).Replace("\\n", "\n");
+					int index = lines[i].IndexOf(":");
+					Driver.langList[i] = lines[i].Substring(index + 1, lines[i].Length - index - 1).Replace("\\n", "\n");
 				}
 				if (File.Exists(Driver.langUrl))
 				{
@@ -391,19 +389,19 @@ namespace Init.Update
 		private void LoadCommon(string url)
 		{
 			string xmlContent = null;
-            string text = string.Format(pathPrefex, "common.xml");
-			if (File.Exists(text))
+            string localPath = string.Format(configPathFormat, "common.xml");
+			if (File.Exists(localPath))
 			{
-				DriverLogger.Info(string.Format("本地载入文件:{0}[Start]", text));
-				xmlContent = File.ReadAllText(text);
-				onCommonLoaded(text, xmlContent, string.Empty);
+				DriverLogger.Info(string.Format("本地载入文件:{0}[Start]", localPath));
+				xmlContent = File.ReadAllText(localPath);
+				onCommonLoaded(localPath, xmlContent, string.Empty);
 			}
 			else
 			{
 				beginTime = Environment.TickCount;
-				string text2 = GetRandomUrl(url);
+				string randomUrl = GetRandomUrl(url);
 				DriverLogger.Info(string.Format("下载文件:{0}[Start]", url));
-				HttpWrappr.instance.LoadConfigContent(text2, onCommonLoaded);
+				HttpWrappr.instance.LoadConfigContent(randomUrl, onCommonLoaded);
 			}
 		}
 
@@ -417,12 +415,12 @@ namespace Init.Update
 				_commonXmlDoc = XMLLoader.Parse(commonXml);
 
 				LoadLocalVersionInfo();
-				XMLNode node3 = _commonXmlDoc.GetNode("root>0>langMD5>0");
-				if (node3 != null && (node3["_text"] as string) != Driver.systemLanguageContentMD5)
+				XMLNode langMD5Node = _commonXmlDoc.GetNode("root>0>langMD5>0");
+				if (langMD5Node != null && (langMD5Node["_text"] as string) != Driver.systemLanguageContentMD5)
 				{
 					DriverLogger.Info("本地多语言信息需要更新");
-					XMLNode node4 = _commonXmlDoc.GetNode("root>0>langUrl>0");
-					LoadLangUrl(node4["_text"] as string);
+					XMLNode langUrlNode = _commonXmlDoc.GetNode("root>0>langUrl>0");
+					LoadLangUrl(langUrlNode["_text"] as string);
 				}
 				else
 				{
@@ -454,26 +452,26 @@ namespace Init.Update
 			{
 				return;
 			}
-			XMLNode node = versionDoc.GetNode("config>0>ProgramVersion>0");
-			XMLNode node2 = _commonXmlDoc.GetNode("root>0>V" + (node["_text"] as string) + ">0");
-			if (node2 != null && (node2["_text"] as string) != null && !string.IsNullOrEmpty(node2["_text"] as string))
+			XMLNode programVersionNode = versionDoc.GetNode("config>0>ProgramVersion>0");
+			XMLNode versionCommonUrlNode = _commonXmlDoc.GetNode("root>0>V" + (programVersionNode["_text"] as string) + ">0");
+			if (versionCommonUrlNode != null && (versionCommonUrlNode["_text"] as string) != null && !string.IsNullOrEmpty(versionCommonUrlNode["_text"] as string))
 			{
-				DriverLogger.Info(string.Format("本地版本:V{0} 对应的commmon文件下载地址:{1}", node["_text"], node2["_text"]));
+				DriverLogger.Info(string.Format("本地版本:V{0} 对应的commmon文件下载地址:{1}", programVersionNode["_text"], versionCommonUrlNode["_text"]));
 				beginTime = Environment.TickCount;
-				commonUrl = (node2["_text"] as string);
-				HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onCommonLoaded1);
+				commonUrl = (versionCommonUrlNode["_text"] as string);
+				HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onVersionCommonLoaded);
 				_commonXmlDoc = null;
 			}
 			else
 			{
 				DriverLogger.Info("没找到本地版本对应的common.xml下载地址");
-				parserCommonFile(_commonXmlDoc);
+				parseCommonFile(_commonXmlDoc);
 				parseLocalVersionInfo();
 				_commonXmlDoc = null;
 			}
 		}
 
-		private void onCommonLoaded1(string url, string content, string errorMsg)
+		private void onVersionCommonLoaded(string url, string content, string errorMsg)
 		{
 			DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
 			commonXml = content;
@@ -481,23 +479,23 @@ namespace Init.Update
 			{
 				progressBar.UpdateProgress(0.07f);
 				XMLNode commonDoc = XMLLoader.Parse(commonXml);
-				parserCommonFile(commonDoc);
+				parseCommonFile(commonDoc);
 				parseLocalVersionInfo();
 			}
 			else
 			{
 				SendLoadCommonError(url, errorMsg);
 				DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
-                confirmBox.Show(Driver.langList[19] + "(E00041)", onCommonExit1, Driver.langList[6], Driver.langList[7], true);
+                confirmBox.Show(Driver.langList[19] + "(E00041)", onVersionCommonExit, Driver.langList[6], Driver.langList[7], true);
 			}
 		}
 
-		private void onCommonExit1(bool result)
+		private void onVersionCommonExit(bool result)
 		{
 			if (result)
 			{
 				beginTime = Environment.TickCount;
-				HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onCommonLoaded1);
+				HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onVersionCommonLoaded);
 			}
 			else
 			{
@@ -505,32 +503,32 @@ namespace Init.Update
 			}
 		}
 
-		private void parserCommonFile(XMLNode xmlDoc)
+		private void parseCommonFile(XMLNode xmlDoc)
 		{
-			XMLNode node = xmlDoc.GetNode("root>0>ProgramVersion>0");
-			XMLNode node2 = xmlDoc.GetNode("root>0>ResourceVersion>0");
-			XMLNode node3 = xmlDoc.GetNode("root>0>GameLoaderVersion>0");
-			XMLNode node4 = xmlDoc.GetNode("root>0>ProgressBarBgVersion>0");
-			XMLNode node5 = xmlDoc.GetNode("root>0>GameLoaderUrl>0");
-			XMLNode node6 = xmlDoc.GetNode("root>0>GameLoaderMd5>0");
-			XMLNode node7 = xmlDoc.GetNode("root>0>IsCheckGameLoaderMd5>0");
-			XMLNode node8 = xmlDoc.GetNode("root>0>UploadLogUrl>0");
-			XMLNode node9 = xmlDoc.GetNode("root>0>NeedUploadLog>0");
-			gameLoaderUrl = (node5["_text"] as string);
-			gameLoaderMd5 = (node6["_text"] as string);
-			serverGameLoaderVersion = (node3["_text"] as string);
-			serverProgressBarBgVersion = (node4["_text"] as string);
-			isCheckGameLoadermd5 = (node7 != null && (node7["_text"] as string).Equals("1"));
-			if (node8 != null)
+			XMLNode programVersionNode = xmlDoc.GetNode("root>0>ProgramVersion>0");
+			XMLNode resourceVersionNode = xmlDoc.GetNode("root>0>ResourceVersion>0");
+			XMLNode gameLoaderVersionNode = xmlDoc.GetNode("root>0>GameLoaderVersion>0");
+			XMLNode progressBarBgVersionNode = xmlDoc.GetNode("root>0>ProgressBarBgVersion>0");
+			XMLNode gameLoaderUrlNode = xmlDoc.GetNode("root>0>GameLoaderUrl>0");
+			XMLNode gameLoaderMd5Node = xmlDoc.GetNode("root>0>GameLoaderMd5>0");
+			XMLNode isCheckGameLoaderMd5Node = xmlDoc.GetNode("root>0>IsCheckGameLoaderMd5>0");
+			XMLNode uploadLogUrlNode = xmlDoc.GetNode("root>0>UploadLogUrl>0");
+			XMLNode needUploadLogNode = xmlDoc.GetNode("root>0>NeedUploadLog>0");
+			gameLoaderUrl = (gameLoaderUrlNode["_text"] as string);
+			gameLoaderMd5 = (gameLoaderMd5Node["_text"] as string);
+			serverGameLoaderVersion = (gameLoaderVersionNode["_text"] as string);
+			serverProgressBarBgVersion = (progressBarBgVersionNode["_text"] as string);
+			isCheckGameLoaderMd5 = (isCheckGameLoaderMd5Node != null && (isCheckGameLoaderMd5Node["_text"] as string).Equals("1"));
+			if (uploadLogUrlNode != null)
 			{
-				LogUploader.GetInstance().UploadLogUrl = (node8["_text"] as string);
+				LogUploader.GetInstance().UploadLogUrl = (uploadLogUrlNode["_text"] as string);
 			}
-			LogUploader.GetInstance().NeedUploadLog = (node9 != null && (node9["_text"] as string).Equals("1"));
-			DriverLogger.Info(string.Format("[UpdateMgr] Server ProgramVersion:{0}", node["_text"]));
-			DriverLogger.Info(string.Format("[UpdateMgr] Server ResourceVersion:{0}", node2["_text"]));
+			LogUploader.GetInstance().NeedUploadLog = (needUploadLogNode != null && (needUploadLogNode["_text"] as string).Equals("1"));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server ProgramVersion:{0}", programVersionNode["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server ResourceVersion:{0}", resourceVersionNode["_text"]));
 			DriverLogger.Info(string.Format("[UpdateMgr] Server GameLoaderVersion:{0}", serverGameLoaderVersion));
 			DriverLogger.Info(string.Format("[UpdateMgr] Server ProgressBarBgVersion:{0}", serverProgressBarBgVersion));
-			DriverLogger.Info(string.Format("[UpdateMgr] Server isCheckGameLoadermd5:{0}", isCheckGameLoadermd5));
+			DriverLogger.Info(string.Format("[UpdateMgr] Server isCheckGameLoadermd5:{0}", isCheckGameLoaderMd5));
 			DriverLogger.Info(string.Format("[UpdateMgr] Server gameLoaderUrl:{0}", gameLoaderUrl));
 			DriverLogger.Info(string.Format("[UpdateMgr] Server gameLoaderMd5:{0}", gameLoaderMd5));
 			DriverLogger.Info(string.Format("[UpdateMgr] Server uploadLogUrl:{0}", LogUploader.GetInstance().UploadLogUrl));
@@ -563,30 +561,30 @@ namespace Init.Update
 			else
 			{
 				DriverLogger.Info("SD卡载入:VersionInfo.xml");
-				UnityEngine.Object @object = Resources.Load("VersionInfo");
-				xmlContent = @object.ToString();
-				Resources.UnloadAsset(@object);
+				UnityEngine.Object asset = Resources.Load("VersionInfo");
+				xmlContent = asset.ToString();
+				Resources.UnloadAsset(asset);
 			}
 			versionDoc = XMLLoader.Parse(xmlContent);
 		}
 
 		private void parseLocalVersionInfo()
 		{
-			XMLNode node = versionDoc.GetNode("config>0>ProgramVersion>0");
-			XMLNode node2 = versionDoc.GetNode("config>0>ResourceVersion>0");
+			XMLNode programVersionNode = versionDoc.GetNode("config>0>ProgramVersion>0");
+			XMLNode resourceVersionNode = versionDoc.GetNode("config>0>ResourceVersion>0");
 			localGameLoaderVersionNode = versionDoc.GetNode("config>0>GameLoaderVersion>0");
-			XMLNode node3 = versionDoc.GetNode("config>0>ProgressBarBgVersion>0");
+			XMLNode progressBarBgVersionNode = versionDoc.GetNode("config>0>ProgressBarBgVersion>0");
 			// With no GameLoaderVersion node the local version counts as 0, so the server's is downloaded
 			// and onLoaded adds the node.
-			string text = localGameLoaderVersionNode != null ? localGameLoaderVersionNode["_text"] as string : "0";
-			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgramVersion:{0}", node["_text"]));
-			DriverLogger.Info(string.Format("[UpdateMgr] Local ResourceVersion:{0}", node2["_text"]));
-			DriverLogger.Info(string.Format("[UpdateMgr] Local GameLoaderVersion:{0}", text));
-			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgressBarBgVersion:{0}", node3["_text"]));
-			int num = int.Parse(serverGameLoaderVersion.Replace(".", string.Empty));
-			int num2 = int.Parse(text.Replace(".", string.Empty));
+			string localGameLoaderVersion = localGameLoaderVersionNode != null ? localGameLoaderVersionNode["_text"] as string : "0";
+			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgramVersion:{0}", programVersionNode["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Local ResourceVersion:{0}", resourceVersionNode["_text"]));
+			DriverLogger.Info(string.Format("[UpdateMgr] Local GameLoaderVersion:{0}", localGameLoaderVersion));
+			DriverLogger.Info(string.Format("[UpdateMgr] Local ProgressBarBgVersion:{0}", progressBarBgVersionNode["_text"]));
+			int serverVersion = int.Parse(serverGameLoaderVersion.Replace(".", string.Empty));
+			int localVersion = int.Parse(localGameLoaderVersion.Replace(".", string.Empty));
 			progressBar.UpdateProgress(0.07f);
-			if (num > num2)
+			if (serverVersion > localVersion)
 			{
 				DownloadGameLoader();
 			}
@@ -613,31 +611,31 @@ namespace Init.Update
 		{
 			if (data != null && data.Length > 0)
 			{
-				if (isCheckGameLoadermd5)
+				if (isCheckGameLoaderMd5)
 				{
-					string text = FileUtils.CreateMD5(srcData);
-					if (text != gameLoaderMd5)
+					string md5 = FileUtils.CreateMD5(srcData);
+					if (md5 != gameLoaderMd5)
 					{
-						DriverLogger.Error(string.Format("GameLoader md5 check fail srcmd5:{0},curmd5:{1}", gameLoaderMd5, text));
+						DriverLogger.Error(string.Format("GameLoader md5 check fail srcmd5:{0},curmd5:{1}", gameLoaderMd5, md5));
 						
 						confirmBox.Show(Driver.langList[22], onGameLoaderExit, Driver.langList[6], Driver.langList[7], true);
 
 						return;
 					}
 				}
-				string text2 = Application.persistentDataPath + "/RuntimeResource/Resources/" + "bytes/gameloader.bytes";
+				string savePath = Application.persistentDataPath + "/RuntimeResource/Resources/" + Driver.GameLoaderName;
 				if (Application.platform == RuntimePlatform.WebGLPlayer || Application.platform == RuntimePlatform.WindowsPlayer)
 				{
-					text2 = Application.streamingAssetsPath + "/Resources/" + "bytes/gameloader.bytes";
+					savePath = Application.streamingAssetsPath + "/Resources/" + Driver.GameLoaderName;
 				}
 				DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
 				beginTime = Environment.TickCount;
-				if (File.Exists(text2))
+				if (File.Exists(savePath))
 				{
-					File.Delete(text2);
+					File.Delete(savePath);
 				}
-				FileUtils.WriterFile(text2, data);
-				DriverLogger.Info(string.Format("写入文件:{0}，总字节:{1}[OK],cost:{2}ms", text2, data.Length, Environment.TickCount - beginTime));
+				FileUtils.WriterFile(savePath, data);
+				DriverLogger.Info(string.Format("写入文件:{0}，总字节:{1}[OK],cost:{2}ms", savePath, data.Length, Environment.TickCount - beginTime));
 				if (localGameLoaderVersionNode == null)
 				{
 					localGameLoaderVersionNode = new XMLNode();
