@@ -33,7 +33,7 @@ public class Driver : MonoBehaviour
 
     //相关FNSDK的回调处理
     private bool m_isInitFNSDKSuccess = false;
-    private bool m_isCallUpdateMgrByFnCallbak = false;
+    private bool m_isCallUpdateMgrByFnCallback = false;
 
     Dictionary<string, string> dict;
 
@@ -78,9 +78,9 @@ public class Driver : MonoBehaviour
             content = content.Trim();
             if (content.IndexOf(":") == -1)
             {
-                var list = Resources.Load(fileName);
-                content = list.ToString();
-                Resources.UnloadAsset(list);
+                var asset = Resources.Load(fileName);
+                content = asset.ToString();
+                Resources.UnloadAsset(asset);
                 GameLoader.DriverLogger.Info("SD卡目录加载" + fileName + ".txt", true);
     
                 if (File.Exists(Driver.langUrl))
@@ -95,9 +95,9 @@ public class Driver : MonoBehaviour
         }
         else
         {
-            var list = Resources.Load(fileName);
-            content = list.ToString();
-            Resources.UnloadAsset(list);
+            var asset = Resources.Load(fileName);
+            content = asset.ToString();
+            Resources.UnloadAsset(asset);
             GameLoader.DriverLogger.Info("SD卡目录加载" + fileName + ".txt", true);
 
             if (File.Exists(Driver.langUrl))
@@ -110,14 +110,14 @@ public class Driver : MonoBehaviour
         byte[] result = md5Provider.ComputeHash(Encoding.UTF8.GetBytes(content));
         Driver.systemLanguageContentMD5 = BitConverter.ToString(result).Replace("-", String.Empty).ToLower();
 
-        var array = content.Split('\n');
-        Driver.langList = new string[array.Length];
-        for (int i = 0; i < array.Length; i++)
+        var lines = content.Split('\n');
+        Driver.langList = new string[lines.Length];
+        for (int i = 0; i < lines.Length; i++)
         {
-            var index = array[i].IndexOf(":");
+            var index = lines[i].IndexOf(":");
             if (index != -1)
             {
-                Driver.langList[i] = array[i].Substring(index + 1, array[i].Length - index - 1).Replace("\\n", "\n");
+                Driver.langList[i] = lines[i].Substring(index + 1, lines[i].Length - index - 1).Replace("\\n", "\n");
             }
         }
         GameLoader.DriverLogger.Info("多语言文件MD5:" + Driver.systemLanguageContentMD5, true);
@@ -175,11 +175,11 @@ public class Driver : MonoBehaviour
     {
         if (m_isInitFNSDKSuccess)
         {
-            updateMgr.Update(LoadGameLoaderAtAndorid);
+            updateMgr.Update(LoadGameLoaderAtAndroid);
         }
         else
         {
-            m_isCallUpdateMgrByFnCallbak = true;
+            m_isCallUpdateMgrByFnCallback = true;
         }
     }
 
@@ -187,10 +187,10 @@ public class Driver : MonoBehaviour
     {
         DriverLogger.Info(String.Format("[FnSdkInitSuccess] msg={0}",msg), true);
         m_isInitFNSDKSuccess = true;
-        if (m_isCallUpdateMgrByFnCallbak)
+        if (m_isCallUpdateMgrByFnCallback)
         {
-            updateMgr.Update(LoadGameLoaderAtAndorid);
-            m_isCallUpdateMgrByFnCallbak = false;
+            updateMgr.Update(LoadGameLoaderAtAndroid);
+            m_isCallUpdateMgrByFnCallback = false;
         }
     }
 
@@ -206,7 +206,7 @@ public class Driver : MonoBehaviour
     /// <summary>
     /// 更新GameLoader
     /// </summary>
-    void LoadGameLoaderAtAndorid()
+    void LoadGameLoaderAtAndroid()
     {
         try
         {
@@ -318,7 +318,7 @@ public class Driver : MonoBehaviour
                 //  1.驱动类传入资源受管应用列表(defaultUIList.xml/commom.xml)
                 //  2.驱动类传入默认进度条(遮罩控制)
                 //////////////////////////////////////////
-                var driver = (Component)this.gameObject.AddComponent(driverType);
+                var driver = this.gameObject.AddComponent(driverType);
                 object[] array = new object[] { confirmBox.prefab, progressBar.prefab, progressBar.fxInitX, progressBar.maskMaxWidth, ip, Language, langList };
                 driver.GetType().GetMethod("Setup").Invoke(driver, new object[] { updateMgr.cfgXml,updateMgr.commonXml,false,array});
                 DriverLogger.Info(String.Format("[Driver] Setup()[OK],cost:{0}ms",Environment.TickCount - beginTime), true);

@@ -19,7 +19,7 @@ namespace Default
         private Texture2D newestBg;
 
         private RectTransform maskRect;
-        private RectTransform fxRext;
+        private RectTransform fxRect;
         private RectTransform anchor;
         private Vector2 _canvasSize;
 
@@ -58,10 +58,10 @@ namespace Default
             imageBg = canvas.transform.Find("Image_bg").GetComponent<Image>();
             this.RecalculateImageSize(canvas);
             maskRect = anchor.Find("LoadBar_mask").GetComponent<RectTransform>();
-            fxRext = anchor.Find("LoadBar_mask/LoadBar_fx").GetComponent<RectTransform>();
+            fxRect = anchor.Find("LoadBar_mask/LoadBar_fx").GetComponent<RectTransform>();
 
             maskMaxWidth = maskRect.sizeDelta.x;
-            fxInitX = fxRext.localPosition.x;
+            fxInitX = fxRect.localPosition.x;
 
             InitLabProperty(labFloatTip, 29);
             InitLabProperty(labTip, 25);
@@ -145,9 +145,9 @@ namespace Default
             size.x = progress * maskMaxWidth;
             maskRect.sizeDelta = size;
 
-            Vector2 pos = fxRext.localPosition;
+            Vector2 pos = fxRect.localPosition;
             pos.x = fxInitX + size.x;
-            fxRext.localPosition = pos;
+            fxRect.localPosition = pos;
         }
         public void UpdateTip(string tip)
         {
@@ -172,7 +172,7 @@ namespace Default
         {
             isUpdate = false;
             labTip = null;
-            fxRext = null;
+            fxRect = null;
             maskRect = null;
             anchor = null;
             labProgress = null;

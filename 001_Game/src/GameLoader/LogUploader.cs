@@ -17,7 +17,7 @@ namespace GameLoader
 {
     public class LogUploader
     {
-        const char LIST_SPRITER = ',';
+        const char LIST_SEPARATOR = ',';
         private static LogUploader s_instance = null;
         public string UploadLogUrl;
         /// <summary>
@@ -63,7 +63,7 @@ namespace GameLoader
             string force = isMustUpload ? "1" : "0";
             string time = GetTimestamp().ToString();
             // Key bytes {1, 20, 3} become "1,20,3".
-            string key = PackArray(GetUploadNumber(), LIST_SPRITER);
+            string key = PackArray(GetUploadNumber(), LIST_SEPARATOR);
             // With serverId "0", force "1", time "123" and key "1,20,3", the hashed string is
             // "01123" + "1,20,3", that is "011231,20,3".
             string md5 = FileUtils.CreateMD5(StringConcat(serverId, force, time, key)); 
@@ -103,7 +103,7 @@ namespace GameLoader
         /// <summary>
         /// 将数组以指定分割符拼凑成一个字符串
         /// </summary>
-        public static string PackArray(byte[] array, char listSpriter = LIST_SPRITER)
+        public static string PackArray(byte[] array, char listSeparator = LIST_SEPARATOR)
         {
             List<byte> lst = new List<byte>();
             lst.AddRange(array);
@@ -116,7 +116,7 @@ namespace GameLoader
             for (int i = 0; i < lst.Count; i++)
             {
                 // Bytes print as decimal numbers, each followed by the separator.
-                sb.AppendFormat("{0}{1}", lst[i], listSpriter);
+                sb.AppendFormat("{0}{1}", lst[i], listSeparator);
             }
 
             // Drops the trailing separator left by the loop.

@@ -18,8 +18,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using GameLoader;
 
-using Init.Update;
-
 
 namespace Init.Update
 {
@@ -62,12 +60,12 @@ namespace Init.Update
 
                 MemoryStream ms = new MemoryStream();
                 int bytesRead = 0;
-                byte[] bufer = new byte[4096];
+                byte[] buffer = new byte[4096];
                 // Copies 4096-byte chunks until Read returns 0 at end of stream, so a body of
                 // unknown length is still read in full.
-                while ((bytesRead = stream.Read(bufer, 0, bufer.Length)) != 0)
+                while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0)
                 {
-                    ms.Write(bufer, 0, bytesRead);
+                    ms.Write(buffer, 0, bytesRead);
                 }
                 byte[] bytes = ms.ToArray();
                 ms.Close();
