@@ -88,7 +88,7 @@ public class Bloom : MonoBehaviour
         src.wrapMode = TextureWrapMode.Clamp;
 
         // 缩放4倍
-        _DownsampleMax4x.SetVector("_Offset", new Vector2(1f / ((float)w4 * 4f), 1f / ((float)h4 * 4f)));
+        _DownsampleMax4x.SetVector("_Offset", new Vector2(1f / (w4 * 4f), 1f / (h4 * 4f)));
 
         // Downsample image
         buff1.DiscardContents();
@@ -112,7 +112,7 @@ public class Bloom : MonoBehaviour
         buff1.filterMode = FilterMode.Bilinear;
         buff1.wrapMode = TextureWrapMode.Clamp;
         // 纵向模糊
-        _GaussBlur.SetVector("_Offset", new Vector2(1f * _SpreadRange / 7f / (float)src.width * (float)src.height, 0f));
+        _GaussBlur.SetVector("_Offset", new Vector2(1f * _SpreadRange / 7f / src.width * src.height, 0f));
         buff3.DiscardContents();
         Graphics.Blit(buff1, buff3, _GaussBlur);
 

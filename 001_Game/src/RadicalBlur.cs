@@ -69,7 +69,7 @@ public class RadicalBlur : MonoBehaviour
         // h / 4
         int h4 = src.height / 4;
         // 扩大范围
-        float widthScale = (float)src.width / (float)src.height / _WidthScale;
+        float widthScale = (float)src.width / src.height / _WidthScale;
         // RenderTexture , 1/4 width and 1/4 height
         RenderTexture buff1 = RenderTexture.GetTemporary(w4, h4, 0);
         // RenderTexture, 1/4 width and 1/4 width
@@ -79,7 +79,7 @@ public class RadicalBlur : MonoBehaviour
         src.filterMode = FilterMode.Bilinear;
         src.wrapMode = TextureWrapMode.Clamp;
 
-        _DownsampleMax4x.SetVector("_Offset", new Vector2(1f / ((float)w4 * 4f), 1f / ((float)h4 * 4f)));
+        _DownsampleMax4x.SetVector("_Offset", new Vector2(1f / (w4 * 4f), 1f / (h4 * 4f)));
 
         // Downsample image
         buff1.DiscardContents();

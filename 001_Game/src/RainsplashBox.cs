@@ -44,7 +44,7 @@ public class RainsplashBox : MonoBehaviour
 			{
 				// The box is centered half of areaHeight along transform.up, so its base sits at
 				// the transform's position.
-				Gizmos.DrawWireCube(transform.position + new Vector3((float)(transform.up.x * manager.areaHeight * 0.5),(float)(transform.up.y * manager.areaHeight * 0.5),(float)(transform.up.z * manager.areaHeight * 0.5)) , new Vector3( manager.areaSize , manager.areaHeight,manager.areaSize));
+				Gizmos.DrawWireCube(transform.position + transform.up * (manager.areaHeight * 0.5f), new Vector3(manager.areaSize, manager.areaHeight, manager.areaSize));
 			}
 		}
 	}

@@ -133,12 +133,12 @@ public class SubuvFx : FXBehaviour
         // Random mode ignores _curIndex for display, may repeat the same cell, and still uses
         // _curIndex to decide when a run ends.
         if (isRandom)
-            _mr.material.SetTextureOffset("_MainTex", _posDict[GetRamdomIndex()]);
+            _mr.material.SetTextureOffset("_MainTex", _posDict[GetRandomIndex()]);
         else
             _mr.material.SetTextureOffset("_MainTex", _posDict[_curIndex]);
     }
 
-    private int GetRamdomIndex()
+    private int GetRandomIndex()
     {
         // The integer overload excludes the maximum, so this returns 1 through _texNum.
         return UnityEngine.Random.Range(1, _texNum + 1);

@@ -215,12 +215,12 @@ namespace Game.PerformanceProfiler
 			Object[] lightObj = FindObjectsOfType(typeof(Light));
 			if(lightObj.Length > 0)for(int i = 0; i < lightObj.Length; i ++)
 			{
-				Light light = ((Light)lightObj[i]).GetComponent<Light>();
+				Light light = (Light)lightObj[i];
 				if( light )
 				{			
 					if(light.type == LightType.Directional)
 					{
-						((Light)lightObj[i]).enabled = false;
+						light.enabled = false;
 					}
 				}
 			}
@@ -229,12 +229,12 @@ namespace Game.PerformanceProfiler
 			{
 				if(lightObj.Length > 0){for(int i = 0; i < lightObj.Length; i ++)
 				{
-					Light light = ((Light)lightObj[i]).GetComponent<Light>();
+					Light light = (Light)lightObj[i];
 					if( light )
 					{			
 						if(light.type == LightType.Directional)
 						{
-							((Light)lightObj[i]).enabled = true;
+							light.enabled = true;
 							light.shadows = LightShadows.Hard;
 						}
 					}
@@ -244,12 +244,12 @@ namespace Game.PerformanceProfiler
 			{
 				if(lightObj.Length > 0){for(int i = 0; i < lightObj.Length; i ++)
 				{
-					Light light = ((Light)lightObj[i]).GetComponent<Light>();
+					Light light = (Light)lightObj[i];
 					if( light )
 					{			
 						if(light.type == LightType.Directional)
 						{
-							((Light)lightObj[i]).enabled = true;
+							light.enabled = true;
 							light.shadows = LightShadows.None;
 						}
 					}
@@ -259,12 +259,12 @@ namespace Game.PerformanceProfiler
 			{
 				if(lightObj.Length > 0){for(int i = 0; i < lightObj.Length; i ++)
 				{
-					Light light = ((Light)lightObj[i]).GetComponent<Light>();
+					Light light = (Light)lightObj[i];
 					if( light )
 					{			
 						if(light.type == LightType.Directional)
 						{
-							((Light)lightObj[i]).enabled = true;
+							light.enabled = true;
 							light.shadows = LightShadows.Hard;
 						}
 					}
@@ -274,12 +274,12 @@ namespace Game.PerformanceProfiler
 			{
 				if(lightObj.Length > 0){for(int i = 0; i < lightObj.Length; i ++)
 				{
-					Light light = ((Light)lightObj[i]).GetComponent<Light>();
+					Light light = (Light)lightObj[i];
 					if( light )
 					{			
 						if(light.type == LightType.Directional)
 						{
-							((Light)lightObj[i]).enabled = true;
+							light.enabled = true;
 							light.shadows = LightShadows.None;
 						}
 					}

@@ -6,7 +6,7 @@ namespace Game.Shading.Runtime
     public class MeshExplosionDistortion : MonoBehaviour
     {
         public bool Distortion;
-        private float LiftTime = 1f;
+        private float LifeTime = 1f;
         private bool IsLoop = true;
         public AnimationCurve DistortionStrength;
         public AnimationCurve DistortionAlpha;
@@ -56,7 +56,7 @@ namespace Game.Shading.Runtime
             }
             distortTime += Time.deltaTime;
 
-            if (distortTime >= LiftTime)
+            if (distortTime >= LifeTime)
             {
                 if (IsLoop)
                 {
@@ -64,7 +64,7 @@ namespace Game.Shading.Runtime
                 }
                 else
                 {
-                    distortTime = LiftTime;
+                    distortTime = LifeTime;
                 }
             }
 
@@ -73,7 +73,7 @@ namespace Game.Shading.Runtime
                 distortTime = 0f;
             }
 
-            float t = distortTime / LiftTime;
+            float t = distortTime / LifeTime;
             float strength = Mathf.Clamp(DistortionStrength.Evaluate(t), -5f, 5f) * 1000f;
             float alpha = Mathf.Clamp(DistortionAlpha.Evaluate(t), 0f, 1f);
 
