@@ -21,7 +21,7 @@ namespace Game.UI
         private static readonly float[] _sinAngles = new float[] { Mathf.Sin(0F), Mathf.Sin(72 * Mathf.Deg2Rad), Mathf.Sin(144 * Mathf.Deg2Rad), Mathf.Sin(216 * Mathf.Deg2Rad), Mathf.Sin(288 * Mathf.Deg2Rad) };
         private static readonly float[] _cosAngles = new float[] { Mathf.Cos(0F), Mathf.Cos(72 * Mathf.Deg2Rad), Mathf.Cos(144 * Mathf.Deg2Rad), Mathf.Cos(216 * Mathf.Deg2Rad), Mathf.Cos(288 * Mathf.Deg2Rad) };
 
-        private Vector2 _centerPositon;
+        private Vector2 _centerPosition;
         private Vector2 _centerUV;
 
         // 5 个顶点的坐标
@@ -34,7 +34,7 @@ namespace Game.UI
 
         private float[] _values = _defaultValues;
 
-        private void CalculatePostionsAndUVs()
+        private void CalculatePositionsAndUVs()
         {
             // rect.xy 是左下角的坐标
             // rect.zw 是右上角的坐标
@@ -46,7 +46,7 @@ namespace Game.UI
             float halfWidth = width * 0.5F; // 真实宽度的一半
             float halfHeight = height * 0.5F; // 真实高度的一半
 
-            _centerPositon = new Vector2(rect.x + halfWidth, rect.y + halfHeight); // 中心点位置为左下加宽高的一半
+            _centerPosition = new Vector2(rect.x + halfWidth, rect.y + halfHeight); // 中心点位置为左下加宽高的一半
 
             float uvWidth = outerUV.z - outerUV.x;
             float uvHeight = outerUV.w - outerUV.y;
@@ -67,7 +67,7 @@ namespace Game.UI
                 float uvOffsetX = halfUVWidth * _sinAngles[i]; // halfUVWidth 是真实纹理大小的宽度的一半
                 float uvOffsetY = halfUVHeight * _cosAngles[i]; // halfUVHeight 是真实纹理大小的高度的一半
 
-                _positions[i] = new Vector2(_centerPositon.x + offsetX, _centerPositon.y + offsetY);
+                _positions[i] = new Vector2(_centerPosition.x + offsetX, _centerPosition.y + offsetY);
                 _uvs[i] = new Vector2(_centerUV.x + uvOffsetX, _centerUV.y + uvOffsetY);
             }
         }
@@ -81,7 +81,7 @@ namespace Game.UI
         // 构建此 Image 的网格
         protected override void OnPopulateMesh(VertexHelper toFill)
         {
-            CalculatePostionsAndUVs();
+            CalculatePositionsAndUVs();
             UIVertex vertex = UIVertex.simpleVert;
             vertex.color = color;
 
@@ -93,7 +93,7 @@ namespace Game.UI
             {
                 // quad 顾名思义是指“四边形”。
                 // 为什么需要 4 个 Vector3 呢，因为 4 个位置刚好形成一个四边形
-                Vector3[] quadPositions = new Vector3[] { _centerPositon, _positions[i], _positions[(i + 1) % VERTEXES_COUNT], _centerPositon };
+                Vector3[] quadPositions = new Vector3[] { _centerPosition, _positions[i], _positions[(i + 1) % VERTEXES_COUNT], _centerPosition };
                 Vector3[] quadUVs = new Vector3[] { _centerUV, _uvs[i], _uvs[(i + 1) % VERTEXES_COUNT], _centerUV };
 
                 // 每次添加四个点（2个直角三角形，一个三角形的面积）
@@ -121,7 +121,7 @@ namespace Game.UI
 
         public override void SetAllDirty()
         {
-            CalculatePostionsAndUVs();
+            CalculatePositionsAndUVs();
             base.SetAllDirty();
         }
 
@@ -130,8 +130,7 @@ namespace Game.UI
         {
             if (values.Length != VERTEXES_COUNT)
             {
-                var t = new Exception("The vertexes count of Pentagon must be 5");
-                throw t;
+                throw new Exception("The vertexes count of Pentagon must be 5");
             }
 
             _values = new float[] { values[0], values[1], values[2], values[3], values[4] };
@@ -142,8 +141,7 @@ namespace Game.UI
         // 实现者不用担心值合法性
         public void SetValues(float v0, float v1, float v2, float v3, float v4)
         {
-            float[] arr = new float[] { v0, v1, v2, v3, v4 };
-            SetValues(arr);
+            SetValues(new float[] { v0, v1, v2, v3, v4 });
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Game.UI.Builder
                 {
                     ExecuteDeferredParam(child, childInteractable);
                 }
-                ((ContainerBuilder)builder).Build(child, childInteractable);
+                builder.Build(child, childInteractable);
             }
             else
             {

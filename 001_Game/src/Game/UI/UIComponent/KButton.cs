@@ -37,18 +37,18 @@ namespace Game.UI.UIComponent
         {
             base.Awake();
             AddClickEventListener();
-            SetButtonTextAligment();
+            SetButtonTextAlignment();
 
             Transform trans = transform.Find("disabledstate");
             if (trans != null && targetGraphic != null)
             {
-                Image _normal = targetGraphic.GetComponent<Image>();
-                Image _disable = trans.GetComponent<Image>();
-                SetButtonStates(_normal, _disable);
+                Image normal = targetGraphic.GetComponent<Image>();
+                Image disable = trans.GetComponent<Image>();
+                SetButtonStates(normal, disable);
             }
         }
 
-        private void SetButtonTextAligment()
+        private void SetButtonTextAlignment()
         {
             for (int i = 0; i < transform.childCount; i++)
             {

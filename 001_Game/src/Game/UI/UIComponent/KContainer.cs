@@ -112,7 +112,7 @@ namespace Game.UI.UIComponent
 
         public bool IsDestroyed()
         {
-            return (UnityEngine.Object)this == null;
+            return this == null;
         }
     }
 

@@ -81,13 +81,13 @@ namespace Game.UI.UIComponent
             }
             
             int x = (int)lb.x;
-            int singleCharHieght = textComponent.fontSize * Screen.height / defaultHeight; // 文本手动高度
+            int singleCharHeight = textComponent.fontSize * Screen.height / defaultHeight; // 文本手动高度
             int width = Mathf.CeilToInt(textComponent.preferredWidth) * Screen.width / defaultWidth;// 文本手动宽度
             int height = Mathf.CeilToInt(textComponent.preferredHeight) * Screen.height / defaultHeight; // 文本手动高度
 
-            if (singleCharHieght * 5 > height)
+            if (singleCharHeight * 5 > height)
             {
-                height = singleCharHieght * 5;
+                height = singleCharHeight * 5;
             }
 
             lb.y = Screen.height - lb.y;
@@ -96,7 +96,7 @@ namespace Game.UI.UIComponent
             {
                 AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
                 AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-                jo.Call("showEditBox", new object[] { text, characterLimit.ToString(), x.ToString(), y.ToString(), singleCharHieght.ToString(), width.ToString(), height.ToString() });
+                jo.Call("showEditBox", new object[] { text, characterLimit.ToString(), x.ToString(), y.ToString(), singleCharHeight.ToString(), width.ToString(), height.ToString() });
             }
             catch (Exception e)
             {

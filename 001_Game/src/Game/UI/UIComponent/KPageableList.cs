@@ -165,7 +165,7 @@ namespace Game.UI.UIComponent
         public override int OffsetItemCount { get { return _startPage * _itemCountPrePage; } }
 
         private bool IsCoroutineFinished {
-            get { return _itemList.Count >= Mathf.Min(_dataList.Count, _itemCountPrePage * 3); }
+            get { return _itemList.Count >= Mathf.Min(_dataList.Count, _itemCountPrePage * REAL_ITEM_PAGE_COUNT); }
         }
     }
 }
