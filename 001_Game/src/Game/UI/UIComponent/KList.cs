@@ -18,7 +18,7 @@ namespace Game.UI.UIComponent
         // 默认垂直方向的列表项数量.
         public const int DEFAULT_TOP_TO_DOWN_COUNT = 1;
         // 默认水平方向的列表项数量.
-        public const int DEFAULT_LEFT_TO_RIHGT_COUNT = int.MaxValue;
+        public const int DEFAULT_LEFT_TO_RIGHT_COUNT = int.MaxValue;
 
         // 强制刷新列表显示, 当KList需要手动刷新的时候
         // 需要手动赋予逻辑方法做刷新事件.
@@ -77,7 +77,7 @@ namespace Game.UI.UIComponent
         private int _topToDownCount = DEFAULT_TOP_TO_DOWN_COUNT;
 
         // 水平方向一行允许摆放的数量
-        private int _leftToRightCount = DEFAULT_LEFT_TO_RIHGT_COUNT;
+        private int _leftToRightCount = DEFAULT_LEFT_TO_RIGHT_COUNT;
 
         private KListPadding _padding = new KListPadding();
 
@@ -194,7 +194,7 @@ namespace Game.UI.UIComponent
         {
             InitListAnchor();
             InitItemTemplate();
-            CaculateItemSize();
+            CalculateItemSize();
             AddClickEventListener();
         }
 
@@ -290,7 +290,7 @@ namespace Game.UI.UIComponent
         }
 
         // 计算Item的Size
-        protected void CaculateItemSize()
+        protected void CalculateItemSize()
         {
             RectTransform templateTransform = _template.GetComponent<RectTransform>();
             if (_stretch)
@@ -356,7 +356,7 @@ namespace Game.UI.UIComponent
             RectTransform templateTransform = _template.GetComponent<RectTransform>();
 
             SetCanvas(canvasWidth, canvasHeight);
-            CaculateItemSize();
+            CalculateItemSize();
             RecalculateAllItemSize();
             RefreshDirection();
             RefreshGap();
@@ -443,11 +443,11 @@ namespace Game.UI.UIComponent
         {
             if (direction == KListDirection.LeftToRight)
             {
-                this.SetDirection(KListDirection.LeftToRight, count, KList.DEFAULT_LEFT_TO_RIHGT_COUNT, aspect);
+                this.SetDirection(KListDirection.LeftToRight, count, KList.DEFAULT_LEFT_TO_RIGHT_COUNT, aspect);
             }
             else
             {
-                this.SetDirection(KListDirection.TopToDown, KList.DEFAULT_LEFT_TO_RIHGT_COUNT, count, aspect);
+                this.SetDirection(KListDirection.TopToDown, KList.DEFAULT_LEFT_TO_RIGHT_COUNT, count, aspect);
             }
         }
 
@@ -462,11 +462,11 @@ namespace Game.UI.UIComponent
                 if (_direction == KListDirection.LeftToRight)
                 {
                     _leftToRightCount = direcData.leftToRightCount;
-                    _topToDownCount = Math.Min(direcData.topToDownCount, KList.DEFAULT_LEFT_TO_RIHGT_COUNT / direcData.leftToRightCount);
+                    _topToDownCount = Math.Min(direcData.topToDownCount, KList.DEFAULT_LEFT_TO_RIGHT_COUNT / direcData.leftToRightCount);
                 }
                 else
                 {
-                    _leftToRightCount = Math.Min(direcData.leftToRightCount, KList.DEFAULT_LEFT_TO_RIHGT_COUNT / direcData.topToDownCount);
+                    _leftToRightCount = Math.Min(direcData.leftToRightCount, KList.DEFAULT_LEFT_TO_RIGHT_COUNT / direcData.topToDownCount);
                     _topToDownCount = direcData.topToDownCount;
                 }
 

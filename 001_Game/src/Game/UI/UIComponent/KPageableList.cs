@@ -17,7 +17,7 @@ namespace Game.UI.UIComponent
 
         private int _leftToRightPageableCount = MAX_DIRECTION_COUNT;
         private int _topToDownPageableCount = MAX_DIRECTION_COUNT;
-        private int _itemCountPrePage;
+        private int _itemCountPerPage;
 
         private IList _dataList;
         private Type _itemType;
@@ -40,8 +40,8 @@ namespace Game.UI.UIComponent
             }
 
             _dataList = dataList;
-            _itemCountPrePage = _leftToRightPageableCount * _topToDownPageableCount;
-            _totalPage = Mathf.CeilToInt(_dataList.Count / (float)_itemCountPrePage);
+            _itemCountPerPage = _leftToRightPageableCount * _topToDownPageableCount;
+            _totalPage = Mathf.CeilToInt(_dataList.Count / (float)_itemCountPerPage);
             _itemType = itemType;
 
             _currentPage = currentPage;
@@ -88,12 +88,12 @@ namespace Game.UI.UIComponent
 
         private void CreateItemPageByCoroutine(int coroutineCreateCount)
         {
-            int firstCreateCount = Mathf.Min(REAL_ITEM_PAGE_COUNT * _itemCountPrePage, _dataList.Count - _startPage * _itemCountPrePage);
+            int firstCreateCount = Mathf.Min(REAL_ITEM_PAGE_COUNT * _itemCountPerPage, _dataList.Count - _startPage * _itemCountPerPage);
             if (firstCreateCount >= _dataList.Count) {
                 StartCoroutine(CreateItem(_itemType, _dataList, coroutineCreateCount));
             } else {
                 object[] tempList = new object[firstCreateCount];
-                int offset = _startPage * _itemCountPrePage;
+                int offset = _startPage * _itemCountPerPage;
                 for (int i = offset; i < offset + firstCreateCount; i++) {
                     tempList[i - offset] = _dataList[i];
                 }
@@ -115,9 +115,9 @@ namespace Game.UI.UIComponent
 
         private void RefreshAllItemPage()
         {
-            int length = Mathf.Max(_itemList.Count, Mathf.Min(((_endPage - _startPage) * _itemCountPrePage), _dataList.Count - _startPage * _itemCountPrePage));
+            int length = Mathf.Max(_itemList.Count, Mathf.Min(((_endPage - _startPage) * _itemCountPerPage), _dataList.Count - _startPage * _itemCountPerPage));
             for (int i = 0; i < length; i++) {
-                int dataIndex = i + this._startPage * _itemCountPrePage;
+                int dataIndex = i + this._startPage * _itemCountPerPage;
                 if (_itemList.Count <= i) {
                     AddItem(_itemType, _dataList[dataIndex], false);
                 } else {
@@ -129,11 +129,11 @@ namespace Game.UI.UIComponent
 
         private void MoveOnePageLeft()
         {
-            for (int i = 0; i < _itemCountPrePage; i++) {
+            for (int i = 0; i < _itemCountPerPage; i++) {
                 KListItemBase item = this._itemList[0];
                 this._itemList.RemoveAt(0);
                 this._itemList.Add(item);
-                int dataIndex = i + (_startPage + REAL_ITEM_PAGE_COUNT - 1) * _itemCountPrePage;
+                int dataIndex = i + (_startPage + REAL_ITEM_PAGE_COUNT - 1) * _itemCountPerPage;
                 RefreshItem(item, dataIndex);
             }
             UpdateItemListLayout();
@@ -141,11 +141,11 @@ namespace Game.UI.UIComponent
 
         private void MoveOnePageRight()
         {
-            for (int i = 0; i < _itemCountPrePage; i++) {
+            for (int i = 0; i < _itemCountPerPage; i++) {
                 KListItemBase item = this._itemList[this._itemList.Count - 1];
                 this._itemList.RemoveAt(this._itemList.Count - 1);
                 this._itemList.Insert(i, item);
-                int dataIndex = i + _startPage * _itemCountPrePage;
+                int dataIndex = i + _startPage * _itemCountPerPage;
                 RefreshItem(item, dataIndex);
             }
             UpdateItemListLayout();
@@ -162,10 +162,10 @@ namespace Game.UI.UIComponent
             }
         }
 
-        public override int OffsetItemCount { get { return _startPage * _itemCountPrePage; } }
+        public override int OffsetItemCount { get { return _startPage * _itemCountPerPage; } }
 
         private bool IsCoroutineFinished {
-            get { return _itemList.Count >= Mathf.Min(_dataList.Count, _itemCountPrePage * REAL_ITEM_PAGE_COUNT); }
+            get { return _itemList.Count >= Mathf.Min(_dataList.Count, _itemCountPerPage * REAL_ITEM_PAGE_COUNT); }
         }
     }
 }
