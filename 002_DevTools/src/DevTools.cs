@@ -212,9 +212,9 @@ namespace DevTools
             GMItem item = new GMItem();
             item.menuPath = menuPath;
             item.itemName = itemName;
-            bool hasGUIInput = string.IsNullOrEmpty(defaultInput);
-            item.type = hasGUIInput ? GMItemType.ExecuteManually : GMItemType.ExecuteWhenChanged;
-            item.defaultInput = PlayerPrefs.GetString(item.prefKey, hasGUIInput ? itemName : defaultInput);
+            bool noDefaultInput = string.IsNullOrEmpty(defaultInput);
+            item.type = noDefaultInput ? GMItemType.ExecuteManually : GMItemType.ExecuteWhenChanged;
+            item.defaultInput = PlayerPrefs.GetString(item.prefKey, noDefaultInput ? itemName : defaultInput);
             item.itemFunc = itemFunc;
             item.guiFunc = guiFunc;
             this.gmItems.Add(item);

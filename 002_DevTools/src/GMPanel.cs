@@ -372,7 +372,7 @@ namespace DevTools
 
 		private void SetMeshShader(string shaderName)
 		{
-			MeshRenderer[] objs = FindObjectsOfType<MeshRenderer>() as MeshRenderer[];
+			MeshRenderer[] objs = FindObjectsOfType<MeshRenderer>();
 			foreach (var obj in objs)
 			{
 				var currMat = obj.sharedMaterial;
@@ -393,9 +393,8 @@ namespace DevTools
                     allMats.Add(mat);
                 }
             }
-            foreach (var m in allMats)
+            foreach (var currMat in allMats)
             {
-                var currMat = m as Material;
                 var shaderName = currMat.shader != null ? currMat.shader.name : "null";
                 UnityEngine.Debug.LogError($"Mat: {currMat.name}, Shader: {shaderName}");
             }
@@ -408,15 +407,15 @@ namespace DevTools
 
 		private void UnifySceneMaterials()
 		{
-            Shader unlitWhite = Shader.Find("Diffuse");
-			if (unlitWhite == null)
+            Shader diffuse = Shader.Find("Diffuse");
+			if (diffuse == null)
 			{
 				mCurResult = "错误，找不到 UI/Default Shader";
                 return;
 			}
-			Material mat = new Material(unlitWhite);
+			Material mat = new Material(diffuse);
 			mat.mainTexture = new Texture2D(1024, 1024);
-			MeshRenderer[] objs = FindObjectsOfType<MeshRenderer>() as MeshRenderer[];
+			MeshRenderer[] objs = FindObjectsOfType<MeshRenderer>();
 			for (int i = 0; i < objs.Length; ++i)
 			{
 				var item = objs[i];
@@ -428,7 +427,7 @@ namespace DevTools
 		{
 			GameObject obj = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			Mesh simpleMesh = obj.GetComponent<MeshFilter>().sharedMesh;
-			MeshFilter[] meshFilters = FindObjectsOfType<MeshFilter>() as MeshFilter[];
+			MeshFilter[] meshFilters = FindObjectsOfType<MeshFilter>();
 			foreach (var item in meshFilters)
 			{
 				if (item.sharedMesh.vertexCount <= 100) continue;
@@ -470,7 +469,7 @@ namespace DevTools
 
 		private void ToggleShadow()
 		{
-	        Light[] lights = FindObjectsOfType<Light>() as Light[];
+	        Light[] lights = FindObjectsOfType<Light>();
             if (lights.Length > 0)
             {
     			var isActive = false;
@@ -520,8 +519,8 @@ namespace DevTools
 		private void SetMasterTextureLv()
 		{
 			if (!CheckArgsLen(2)) return;
-			int lookup = Convert.ToInt32(mCurArgs[1]);
-			QualitySettings.masterTextureLimit = lookup;
+			int limit = Convert.ToInt32(mCurArgs[1]);
+			QualitySettings.masterTextureLimit = limit;
             SetCurResult($"设置完毕，当前：{QualitySettings.masterTextureLimit}");
 		}
 
@@ -558,7 +557,7 @@ namespace DevTools
             AddGMItem("销毁/基础组件/MonoBehaviour", () => { DestroyObjects<MonoBehaviour>(); });
             AddGMItem("销毁/基础组件/Behaviour", () => { DestroyObjects<Behaviour>(); });
             AddGMItem("销毁/基础组件/Component", () => { DestroyObjects<Component>(); });
-			AddGMItem("销毁/基础组件/GameObject", DestoryAllGameObjects);
+			AddGMItem("销毁/基础组件/GameObject", DestroyAllGameObjects);
             AddGMItem("销毁/2D 渲染/Canvas", () => { DestroyObjects<Canvas>(); });
             AddGMItem("销毁/2D 渲染/CanvasRenderer", () => { DestroyObjects<CanvasRenderer>(); });
             AddGMItem("销毁/3D 渲染/Renderer", () => { DestroyObjects<Renderer>(); });
@@ -572,15 +571,15 @@ namespace DevTools
             AddGMItem("销毁/物理/Collider", () => { DestroyObjects<Collider>(); });
         }
 
-		private void DestoryAllGameObjects()
+		private void DestroyAllGameObjects()
 		{
-			var goes = FindObjectsOfType<Transform>();
+			var transforms = FindObjectsOfType<Transform>();
 			var count = 0;
-			foreach (var go in goes)
+			foreach (var t in transforms)
 			{
-				if (go.parent == null && go != DevTools.instance.transform)
+				if (t.parent == null && t != DevTools.instance.transform)
 				{
-					GameObject.Destroy(go.gameObject);
+					GameObject.Destroy(t.gameObject);
 					++count;
 				}
 			}
@@ -741,7 +740,7 @@ namespace DevTools
             // 1.镜头
 			AddGMItem("性能/镜头开关/UI 镜头",        ToggleUICameras);
 			AddGMItem("性能/镜头开关/MainCamera",     ToggleMainCamera);
-			AddGMItem("性能/镜头开关/RT 镜头",        ToggleRenterTextureCameras);
+			AddGMItem("性能/镜头开关/RT 镜头",        ToggleRenderTextureCameras);
 
             // 2.3D 渲染
 			AddGMItem("性能/3D 渲染开关/Renderer",                () => { ToggleObjects<Renderer>(); });
@@ -764,7 +763,7 @@ namespace DevTools
             // 5.物理
 			AddGMItem("性能/物理/设置物理更新时间", SetFixedDeltaTime, "SetFixedDeltaTime 0.02");
 			AddGMItem("性能/物理/测量 Raycast 消耗", MeasureRaycastCost, "Raycast 100 1000 All=0");
-			AddGMItem("性能/物理/测量 Sphereast 消耗", MeasureSphereastCost, "Sphereast 100 0.25 1000 All=0");
+			AddGMItem("性能/物理/测量 Sphereast 消耗", MeasureSphereCastCost, "Sphereast 100 0.25 1000 All=0");
 			AddGMItem("性能/物理/测量 OverlapSphere 消耗", MeasureOverlapSphereCost, "OverlapSphere 100 1");
 
             // 6.其它
@@ -810,7 +809,7 @@ namespace DevTools
             SetCurResult($"当前：{!enabled}");
         }
 
-        private void ToggleRenterTextureCameras()
+        private void ToggleRenderTextureCameras()
         {
             var cams = FindObjectsOfType<Camera>();
             bool? enabled = null;
@@ -920,19 +919,19 @@ namespace DevTools
 		{
 			if (!CheckArgsLen(2)) return;
 			int value = Convert.ToInt32(mCurArgs[1]);
-			AnimatorCullingMode quality = AnimatorCullingMode.CullUpdateTransforms;
+			AnimatorCullingMode mode = AnimatorCullingMode.CullUpdateTransforms;
 			if (value == 0)
-				quality = AnimatorCullingMode.AlwaysAnimate;
+				mode = AnimatorCullingMode.AlwaysAnimate;
 			else if (value == 1)
-				quality = AnimatorCullingMode.CullUpdateTransforms;
+				mode = AnimatorCullingMode.CullUpdateTransforms;
 			else if (value == 2)
-				quality = AnimatorCullingMode.CullCompletely;
+				mode = AnimatorCullingMode.CullCompletely;
 			var animators = FindObjectsOfType<Animator>();
 			foreach (var item in animators)
 			{
-				item.cullingMode = quality;
+				item.cullingMode = mode;
 			}
-			SetCurResult($"设置完毕，当前：{quality}");
+			SetCurResult($"设置完毕，当前：{mode}");
 		}
 
         private List<Canvas> mCanvasesAdded = new List<Canvas>();
@@ -940,9 +939,8 @@ namespace DevTools
         {
 			List<Canvas> rootCanvases = new List<Canvas>();
 			var canvases = FindObjectsOfType<Canvas>();
-			foreach (var item in canvases)
+			foreach (var canvas in canvases)
 			{
-				var canvas = item as Canvas;
 				if (canvas.isRootCanvas)
 				{
 					rootCanvases.Add(canvas);
@@ -950,9 +948,8 @@ namespace DevTools
 			}
 
             List<Canvas> waitSplitCanvas = new List<Canvas>();
-			foreach (var item in rootCanvases)
+			foreach (var curr in rootCanvases)
 			{
-				var curr = item as Canvas;
 				var rets = curr.GetComponentsInChildren<Canvas>(true);
 				foreach (var canvas in rets)
 				{
@@ -964,9 +961,8 @@ namespace DevTools
 				}
 			}
 
-            foreach (var item in waitSplitCanvas)
+            foreach (var curr in waitSplitCanvas)
             {
-                var curr = item as Canvas;
                 var childCount = curr.transform.childCount;
                 for (int i = 0; i < childCount; ++i)
                 {
@@ -985,9 +981,8 @@ namespace DevTools
         {
             int num = parentCanvas.GetComponentsInChildren<CanvasRenderer>().Length;
             var includeCanvases = parentCanvas.GetComponentsInChildren<Canvas>();
-            foreach (var item in includeCanvases)
+            foreach (var canvas in includeCanvases)
             {
-                var canvas = item as Canvas;
                 var nestCanvases = canvas.GetComponentsInChildren<Canvas>();
                 if (canvas == parentCanvas || nestCanvases.Length > 1)
                     continue;
@@ -1058,7 +1053,7 @@ namespace DevTools
 			SetCurResult($"测量完毕，射中 {nRet}，用时：{endT - startT}");
 		}
 
-		private void MeasureSphereastCost()
+		private void MeasureSphereCastCost()
 		{
 			if (!CheckArgsLen(5)) return;
 			int count = Convert.ToInt32(mCurArgs[1]);
@@ -1156,7 +1151,7 @@ namespace DevTools
 
 		private void DestroyObjects<T>() where T : UnityEngine.Object
         {
-            var destoryCount = 0;
+            var destroyCount = 0;
             var objs = FindObjectsOfType<T>();
             foreach (var obj in objs)
             {
@@ -1165,9 +1160,9 @@ namespace DevTools
                 if (obj is Camera)
                     continue;
                 GameObject.Destroy(obj);
-                ++destoryCount;
+                ++destroyCount;
             }
-            SetCurResult($"销毁了 {destoryCount} 个 {typeof(T)}");
+            SetCurResult($"销毁了 {destroyCount} 个 {typeof(T)}");
         }
 
         private void PrintObjectNum<T>() where T : UnityEngine.Object

@@ -17,7 +17,7 @@ namespace DevTools
 			if (Application.isMobilePlatform)
 			{
                 sLastGUIMatrix = GUI.matrix;
-				var scaleFactor = (float)Screen.currentResolution.width / (float)ScreenUtil.DefaultWidth;
+				var scaleFactor = (float)Screen.currentResolution.width / ScreenUtil.DefaultWidth;
 				var totalFactor = ScreenUtil.DPIFactor * scaleFactor;
 				GUI.matrix = Matrix4x4.Scale(new Vector3(totalFactor, totalFactor, totalFactor));
 			}

@@ -73,11 +73,11 @@ namespace DevTools
             {
                 if (sInstance == null)
                 {
-                    var text = new GameObject();
-                    text.name = "MsgPanel";
-                    sInstance = text.AddComponent<MsgPanel>();
+                    var obj = new GameObject();
+                    obj.name = "MsgPanel";
+                    sInstance = obj.AddComponent<MsgPanel>();
                     sInstance.enabled = false;
-                    DontDestroyOnLoad(text);
+                    DontDestroyOnLoad(obj);
                 }
                 return sInstance;
             }
@@ -99,7 +99,7 @@ namespace DevTools
         {
             if (stopAppendMsg)
                 return;
-            if (!Fliter(msg, name))
+            if (!Filter(msg, name))
                 return;
 
             // 一直没有关闭的特大输出面板，会崩溃
@@ -220,7 +220,6 @@ namespace DevTools
         {
             var defColor = GUI.contentColor;
             
-            var oldScrolPos = mScrollPos;
             if (mAutoScrollToBottom)
                 mScrollPos.y = float.MaxValue;
             mScrollPos = GUILayout.BeginScrollView(mScrollPos);
@@ -305,8 +304,7 @@ namespace DevTools
             }
             else
             {
-                bool isLogMsg = obj is LogMsg;
-                if (isLogMsg)
+                if (obj is LogMsg)
                     msgGroup.msgType = MsgType.Log;
                 else
                     msgGroup.msgType = MsgType.Other;
@@ -322,7 +320,7 @@ namespace DevTools
         /// <summary>
         /// 过滤器，根据msgType(发送/接收)、name(消息名)过滤消息
         /// </summary>
-        bool Fliter(object proto, string name)
+        bool Filter(object proto, string name)
         {
             if (name == null)
                 return true;

@@ -149,8 +149,7 @@ namespace DevTools
 
 		public static int StringToHash(string str)
 		{
-			var hash = Animator.StringToHash (str);
-			return hash;
+			return Animator.StringToHash (str);
 		}
 
 		/// <summary>
@@ -163,15 +162,11 @@ namespace DevTools
 			if(string.IsNullOrEmpty(className))
 				return null;
 			
-			Type t = null;
-			
-			Assembly runtimeClassLibAssembly = null;
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 
 			foreach(var a in assemblies)
 			{
-				runtimeClassLibAssembly = a;
-				t = runtimeClassLibAssembly.GetType(className);
+				Type t = a.GetType(className);
 				if(t != null)
 				{
 					return t;

@@ -1,4 +1,3 @@
-using ACTSystem;
 using UnityEngine;
 
 namespace ACTSystem
