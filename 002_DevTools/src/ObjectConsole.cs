@@ -27,7 +27,7 @@ namespace DevTools
 	{
 		public const int MAX_ARG = 10;
 		
-		public const string ARG_FIELD_NAME_FREFIX = "mArg";
+		public const string ARG_FIELD_NAME_PREFIX = "mArg";
 		
 		public const string RETURN_FIELD_NAME = "mReturn";
 		
@@ -71,11 +71,11 @@ namespace DevTools
 		protected object mReturn = null;
 		
 		[ExcludeFromObjectInspector]
-		public void SetData(object target, MethodInfo methodInfo, FinishCallback finishCallcall = null)
+		public void SetData(object target, MethodInfo methodInfo, FinishCallback finishCallback = null)
 		{
 			mTarget = target;
 			mMethodInfo = methodInfo;
-			mFinishedCallback = finishCallcall;
+			mFinishedCallback = finishCallback;
 			mWinTitle = target.GetType().ToString() + ": " + methodInfo.Name;
 			
 			InitArgs();
@@ -85,7 +85,7 @@ namespace DevTools
 		[ExcludeFromObjectInspector]
 		public string GetArgFieldName(int index)
 		{
-			return ARG_FIELD_NAME_FREFIX + index;
+			return ARG_FIELD_NAME_PREFIX + index;
 		}
 		
 		/// <summary>
@@ -111,7 +111,7 @@ namespace DevTools
 		public void InvokeMethod()
 		{
 			var returnObject = mMethodInfo.Invoke(mTarget, GetArgs());
-			if (mMethodInfo.ReturnType.ToString() != "System.Void")
+			if (mMethodInfo.ReturnType.ToString() != ObjectConsoleConfig.VOID)
 				mReturn = returnObject;
 			if (mFinishedCallback != null)
 				mFinishedCallback();
@@ -164,11 +164,11 @@ namespace DevTools
 		object value;
 		
 		[ExcludeFromObjectInspector]
-		public void SetData(object target, PropertyInfo propertyInfo, FinishCallback finishCallcall = null)
+		public void SetData(object target, PropertyInfo propertyInfo, FinishCallback finishCallback = null)
 		{
 			mTarget = target;
 			mPropertyInfo = propertyInfo;
-			mFinishedCallback = finishCallcall;
+			mFinishedCallback = finishCallback;
 
 			mWinTitle = mTarget.GetType().ToString() + ": " + propertyInfo.Name;
 			value = TypeUtil.GetDefaultValue(propertyInfo.PropertyType);
@@ -269,7 +269,7 @@ namespace DevTools
 			var sum = methodInfos.Length;
 			methodReturns = new object[sum];
 			for (int i = 0; i < sum; i++)
-				methodReturns[i] = "System.Void";
+				methodReturns[i] = ObjectConsoleConfig.VOID;
 		}
 	}
 	
@@ -318,7 +318,7 @@ namespace DevTools
 			if (GUILayout.Button("关闭"))
 				Destroy(gameObject);
 			
-			GUI.DragWindow(new Rect(0, 0, 2147483647, 2147483647));
+			GUI.DragWindow(new Rect(0, 0, int.MaxValue, int.MaxValue));
 		}
 
 		public static void CreateObjectConsole(object target)
@@ -333,8 +333,8 @@ namespace DevTools
 		public void SetTarget(object target)
 		{
 			mObjInspector.SetTarget(target);
-			var mTargetData = mObjInspector.GetTargetData();
-			mWinTitle = mTargetData.winTitle;
+			var targetData = mObjInspector.GetTargetData();
+			mWinTitle = targetData.winTitle;
 		}
 	}
 }

@@ -1,29 +1,26 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace DevTools
 {
     public class ObjectExplorer : MonoBehaviour
     {
-        const BindingFlags CombineFlags_AllStatic = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-
-        static ObjectExplorer sIntance;
+        static ObjectExplorer sInstance;
 
         public static ObjectExplorer instance
-        { get { return sIntance; } }
+        { get { return sInstance; } }
 
         public static void CreateInstance()
         {
-            if (sIntance != null)
+            if (sInstance != null)
                 return;
             GameObject go = new GameObject();
             go.name = "__" + typeof(ObjectExplorer).Name + "__";
             DontDestroyOnLoad(go);
-            sIntance = go.AddComponent<ObjectExplorer>();
-            sIntance.enabled = false;
+            sInstance = go.AddComponent<ObjectExplorer>();
+            sInstance.enabled = false;
         }
 
         public void Init()
@@ -69,7 +66,7 @@ namespace DevTools
         {
             mWinId = (int)Time.realtimeSinceStartup;
             mWinRect = new Rect(50, 50, 400, 300);
-            mWinTitle = base.GetType().Name;
+            mWinTitle = GetType().Name;
             mScrollPos = default(Vector2);
             mManuallyAddedObjects = new List<WeakReference>();
             mAutoRetrievedComps = new List<WeakReference>();
@@ -170,25 +167,25 @@ namespace DevTools
             }
         }
 
-        void AddObjectImpl(List<WeakReference> mObjects, object obj)
+        void AddObjectImpl(List<WeakReference> objects, object obj)
         {
             if (obj == null)
                 return;
-            foreach (var x in mObjects)
+            foreach (var x in objects)
             {
                 if (x.Target == obj)
                     return;
             }
-            mObjects.Add(new WeakReference(obj));
+            objects.Add(new WeakReference(obj));
         }
 
-        void RemoveObjectImpl(List<WeakReference> mObjects, object obj)
+        void RemoveObjectImpl(List<WeakReference> objects, object obj)
         {
-            foreach (var x in mObjects)
+            foreach (var x in objects)
             {
                 if (x.Target == obj)
                 {
-                    mObjects.Remove(x);
+                    objects.Remove(x);
                     break;
                 }
             }
@@ -210,7 +207,7 @@ namespace DevTools
                     foreach (var type in types)
                     {
                         yield return null;
-                        var fields = type.GetFields(CombineFlags_AllStatic);
+                        var fields = type.GetFields(BindingFlagsCombine.AllStatic);
                         foreach (var field in fields)
                         {
                             yield return null;
@@ -245,11 +242,11 @@ namespace DevTools
             }
         }
 
-        bool ShouldThisRetrieveAsm(string asmMame)
+        bool ShouldThisRetrieveAsm(string asmName)
         {
-            if (asmMame == null)
+            if (asmName == null)
                 return false;
-            if (asmMame.IndexOf("Assembly-CSharp") != -1)
+            if (asmName.IndexOf("Assembly-CSharp") != -1)
                 return true;
             return false;
         }

@@ -142,8 +142,8 @@ namespace DevTools {
                         if (value != null) {
                             if (mTargetData.fieldInputs[i] == null)
                                 mTargetData.fieldInputs[i] = value.ToString();
-                            string inputdVal = mTargetData.fieldInputs[i];
-                            string newVal = GUILayout.TextArea(inputdVal, GUILayout.ExpandWidth(true));
+                            string inputVal = mTargetData.fieldInputs[i];
+                            string newVal = GUILayout.TextArea(inputVal, GUILayout.ExpandWidth(true));
                             mTargetData.fieldInputs[i] = newVal;
 
                             if (value is string) {
@@ -155,7 +155,7 @@ namespace DevTools {
                                 }
                             }
 
-                            if (newVal != inputdVal) {
+                            if (newVal != inputVal) {
                                 mTargetData.inputErrors[i] = null;
                                 try {
                                     TypeUtil.SetFieldFromString(mTargetData.target, fi, value.GetType(), newVal);
@@ -225,8 +225,8 @@ namespace DevTools {
             for (int hi = 0; hi < parametersLen; ++hi) {
                 var pm = parameters[hi];
                 var pType = pm.ParameterType;
-                var argName = "mArg" + hi;
-                var fieldInfo = type.GetField(argName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                var argName = methodInvokerData.GetArgFieldName(hi);
+                var fieldInfo = type.GetField(argName, BindingFlagsCombine.All);
                 var valueObj = fieldInfo.GetValue(mTargetData.target);
 
                 GUILayout.BeginHorizontal();
@@ -293,11 +293,11 @@ namespace DevTools {
             }
             // 返回值
             GUILayout.BeginHorizontal();
-            var mReturnInfo = type.GetField("mReturn", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            var retVal = mReturnInfo.GetValue(mTargetData.target);
+            var returnInfo = type.GetField(MethodInvokerData.RETURN_FIELD_NAME, BindingFlagsCombine.All);
+            var retVal = returnInfo.GetValue(mTargetData.target);
             if (retVal == null) {
                 GUILayout.Label("Return: null", GUILayout.ExpandWidth(false));
-            } else if (retVal.ToString() == "System.Void") {
+            } else if (retVal.ToString() == ObjectConsoleConfig.VOID) {
                 GUILayout.Label("Return: void", GUILayout.ExpandWidth(false));
             } else if (retVal.CanConvertFromString()) {
                 GUILayout.Label("Return: " + retVal.ToString(), GUILayout.ExpandWidth(false));
@@ -397,7 +397,7 @@ namespace DevTools {
                 if (GUILayout.Button("Invoke", GUILayout.ExpandWidth(false))) {
                     if (mi.GetParameters().Length == 0) {
                         try {
-                            if (mi.ReturnType.ToString() == "System.Void")
+                            if (mi.ReturnType.ToString() == ObjectConsoleConfig.VOID)
                                 mi.Invoke(mTargetData.target, null);
                             else
                                 mTargetData.methodReturns[i] = mi.Invoke(mTargetData.target, null);
@@ -413,7 +413,7 @@ namespace DevTools {
                 }
 
                 object retVal = mTargetData.methodReturns[i];
-                if ((retVal as string) != "System.Void") {
+                if ((retVal as string) != ObjectConsoleConfig.VOID) {
                     GUILayout.Label("return: ", GUILayout.ExpandWidth(false));
                     if (retVal.CanConvertFromString()) {
                         GUILayout.Label(retVal.ToString(), GUILayout.ExpandWidth(false));
@@ -436,21 +436,20 @@ namespace DevTools {
             try {
                 int index = 0;
                 GUILayout.BeginVertical();
-                var enumerator = mTargetData.target as IEnumerable;
-                foreach (var item in enumerator) {
+                var enumerable = mTargetData.target as IEnumerable;
+                foreach (var item in enumerable) {
                     var desc = "------------ " + index + " -------------";
                     index++;
                     GUILayout.Label(desc, GUILayout.ExpandWidth(false));
 
-                    var obj = item;
-                    if (obj == null)
+                    if (item == null)
                         continue;
-                    var type = obj.GetType();
-                    var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                    var type = item.GetType();
+                    var fields = type.GetFields(BindingFlagsCombine.All);
                     for (int i = 0; i < fields.Length; i++) {
                         GUILayout.BeginHorizontal();
                         var fieldName = fields[i].Name;
-                        var val = fields[i].GetValue(obj);
+                        var val = fields[i].GetValue(item);
                         string fieldTypeName = fields[i].FieldType.ToShortString() + " ";
                         var desc1 = fieldTypeName + fieldName;
 
